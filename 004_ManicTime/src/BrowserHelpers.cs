@@ -1,5 +1,5 @@
 using System.Text;
-using Oblatix.ManicTime.Common.Win32;
+using ManicTime.Client.Tracker.Win;
 
 internal static class BrowserHelpers
 {

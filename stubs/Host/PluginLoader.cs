@@ -11,6 +11,7 @@ using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -97,6 +98,12 @@ namespace Host
                 .OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0)
                 .Select(r => r.GetDocument(application))
                 .FirstOrDefault(d => d != null);
+
+        /// <summary>The first status the registered status providers tell.</summary>
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle) =>
+            Services.GetServices<IApplicationStatusProvider>()
+                .Select(p => p.GetApplicationStatus(process, windowHandle))
+                .FirstOrDefault(s => s != null);
 
         /// <summary>Disposes the plugins, then the services.</summary>
         public void Dispose()

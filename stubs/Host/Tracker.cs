@@ -40,3 +40,76 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public int CallOrder { get; set; }
     }
 }
+
+namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
+{
+    using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
+    /// <summary>The process whose window is in front.</summary>
+    public class ActiveProcess
+    {
+        public string ProcessName { get; set; }
+        public int? ProductMajorPart { get; set; }
+    }
+
+    /// <summary>Tells a status of an application window (such as a private browser window), or null when it has none to tell.</summary>
+    public interface IApplicationStatusProvider
+    {
+        ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle);
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
+{
+    public enum ApplicationStatus
+    {
+        NotPrivate,
+        Private,
+    }
+
+    public enum ApplicationStatusCacheOption
+    {
+        None,
+        Window,
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationStatusProviderAttribute : Attribute
+    {
+        public ApplicationStatusCacheOption ApplicationStatusCacheOption { get; set; }
+    }
+}
+
+namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking
+{
+    using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+    /// <summary>Reads a document from a window through UI Automation.</summary>
+    public interface IAutomationDocumentRetreiver
+    {
+        /// <summary>Whether the window's element tree has the layout the retriever reads.</summary>
+        bool TestRules(nint windowHandle);
+
+        DocumentInfo GetDocumentFromProcess(nint windowHandle);
+    }
+}
+
+namespace ManicTime.Client.Tracker.Win
+{
+    using System.Text;
+
+    /// <summary>Window functions, over the stand-in desktop.</summary>
+    public static class WindowsFunctions
+    {
+        public static int GetWindowTextLength(nint hwnd) => Host.Desktop.Find(hwnd)?.Title?.Length ?? 0;
+
+        /// <summary>Copies at most maxCount - 1 characters of the window's title; returns how many were copied.</summary>
+        public static int GetWindowText(nint hwnd, StringBuilder text, int maxCount)
+        {
+            var title = Host.Desktop.Find(hwnd)?.Title ?? "";
+            var copied = title.Substring(0, Math.Min(title.Length, Math.Max(0, maxCount - 1)));
+            text.Clear().Append(copied);
+            return copied.Length;
+        }
+    }
+}

@@ -12,13 +12,15 @@ for (var i = 0; i < args.Length; i++)
 {
     if (args[i] == "--settings")
         settingsFile = args[++i];
+    else if (args[i] == "--desktop")
+        Desktop.Load(args[++i]);
     else
         rest.Add(args[i]);
 }
 
 if (rest.Count == 0)
 {
-    Console.Error.WriteLine("usage: PluginHost [--settings s.json] <command> ... (see README)");
+    Console.Error.WriteLine("usage: PluginHost [--settings s.json] [--desktop d.json] <command> ... (see README)");
     return 2;
 }
 
@@ -32,6 +34,10 @@ switch (command)
         break;
     case "document":
         FindDocuments(arguments[0], int.Parse(arguments[1]), int.Parse(arguments[2]), ParseHandle(arguments[3]));
+        break;
+    case "status":
+        var status = loader.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[0], ProductMajorPart = int.Parse(arguments[1]) }, ParseHandle(arguments[2]));
+        Console.WriteLine(status?.ToString() ?? "none");
         break;
     default:
         Console.Error.WriteLine($"unknown command: {command}");

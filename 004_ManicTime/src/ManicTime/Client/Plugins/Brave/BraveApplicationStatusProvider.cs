@@ -79,7 +79,7 @@ public class BraveApplicationStatusProvider : IApplicationStatusProvider
 
         return match.Success &&
                IsGuestProfile(
-                   hwnd, match.Groups[1].ToString().Trim().TrimStart('{').TrimEnd('}'));
+                   hwnd, match.Groups[0].ToString().Trim().TrimStart('{').TrimEnd('}'));
     }
 
     private bool IsGuestProfile(nint hwnd, string user)

@@ -13,10 +13,7 @@ public class BravePluginServiceConfigurator : IServiceConfigurator
     public void ConfigureServices(IServiceCollection services)
     {
         services.AddSingleton<IDocumentRetreiver, Brave88UrlRetreiver>();
-        services.AddSingleton<IApplicationStatusProvider, Brave70ApplicationStatusProvider>();
         services.AddSingleton<IDocumentRetreiver, Brave116UrlRetreiver>();
-        services.AddSingleton<IDocumentRetreiver, Brave92UrlRetreiver>();
-        services.AddSingleton<IDocumentRetreiver, Brave89UrlRetreiver>();
         services.AddSingleton<IApplicationStatusProvider, BraveApplicationStatusProvider>();
     }
 }
