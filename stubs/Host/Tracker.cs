@@ -113,3 +113,59 @@ namespace ManicTime.Client.Tracker.Win
         }
     }
 }
+
+namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking
+{
+    using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+    /// <summary>A retriever for one program: asks for the document only when the application is that program's.</summary>
+    public abstract class DocumentRetreiverBase : IDocumentRetreiver
+    {
+        public DocumentInfo GetDocument(ApplicationInfo application) => CheckForProcess(application) ? GetDocumentInfo(application) : null;
+
+        protected abstract bool CheckForProcess(ApplicationInfo application);
+
+        /// <summary>The document of an application that passed CheckForProcess, or null.</summary>
+        protected abstract DocumentInfo? GetDocumentInfo(ApplicationInfo application);
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.EventArgs
+{
+    /// <summary>Process names of the programs that retrievers know.</summary>
+    public static class WorkingProcessNames
+    {
+        public const string Visio = "VISIO";
+        public const string Explorer = "explorer";
+    }
+}
+
+namespace Finkit.ManicTime.Common.Win32.COM
+{
+    using System.Dynamic;
+    using System.Reflection;
+    using System.Runtime.InteropServices;
+
+    public static class MarshalEx
+    {
+        private const int InvalidClassString = unchecked((int)0x800401F3);
+
+        /// <summary>The running instance of a COM program. COM is not on this machine, so no program is found: this throws as Windows does for a program that is not installed.</summary>
+        public static object GetActiveObject(string progId) => throw new COMException($"Invalid class string: {progId}", InvalidClassString);
+    }
+
+    public static class ReflectionDynamicWrapperExtension
+    {
+        /// <summary>A view of a late-bound object whose members read its properties through reflection.</summary>
+        public static dynamic GetReflectedProperty(object target) => new ReflectedProperties(target);
+
+        private sealed class ReflectedProperties(object target) : DynamicObject
+        {
+            public override bool TryGetMember(GetMemberBinder binder, out object? result)
+            {
+                result = target.GetType().InvokeMember(binder.Name, BindingFlags.GetProperty, null, target, null);
+                return true;
+            }
+        }
+    }
+}

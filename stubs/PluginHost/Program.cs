@@ -75,8 +75,15 @@ void FindDocuments(string processName, int majorVersion, int processId, nint win
             WindowHandle = windowHandle,
             WindowTitle = title,
         };
-        var document = loader.GetDocument(application);
-        Console.WriteLine(document == null ? "none" : $"{document.DocumentGroupName}\t{document.DocumentName}\t{document.DocumentType}");
+        try
+        {
+            var document = loader.GetDocument(application);
+            Console.WriteLine(document == null ? "none" : $"{document.DocumentGroupName}\t{document.DocumentName}\t{document.DocumentType}");
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine($"error: {e.GetType().Name}: {e.Message}");
+        }
     }
 }
 

@@ -116,6 +116,7 @@ namespace Plugins.CustomTitle
         private void OnWatchedFileUpdated(object sender, FileSystemEventArgs args)
         {
             // raise Changed event for the watched file
+            var changed = false;
             lock (_syncLock)
             {
                 // Events that arrive after Stop find a null watcher under the lock and are
@@ -126,9 +127,16 @@ namespace Plugins.CustomTitle
                     // without regard to case.
                     if (string.Compare(args.FullPath, _path, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        RaiseChanged();
+                        changed = true;
                     }
                 }
+            }
+
+            // Raised outside the lock: a handler that takes its own lock, under which Stop is
+            // called, would otherwise wait for Stop while Stop waits for this event.
+            if (changed)
+            {
+                RaiseChanged();
             }
         }
 
