@@ -21,7 +21,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// Reads appointments overlapping from..to from each listed calendar and returns them as
         /// activities clipped to that range.
         /// </summary>
-        public static Activity[] GetEvents(List<Models.OutlookCalendar> outlookCalendars, bool useCategories, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
+        public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             dynamic outlookApplication = null;
             try

@@ -81,6 +81,19 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int ToArgb(string color) => unchecked((int)0xFF000000) | ToRgb(color);
     }
 
+    public static class RandomColorGenerator
+    {
+        /// <summary>A colour (0xRRGGBB) picked from the text, the same for the same text every time.</summary>
+        public static int GetRandomColor(string seed)
+        {
+            var hash = 2166136261;
+            foreach (var c in seed)
+                hash = (hash ^ c) * 16777619;
+            var random = new Random((int)hash);
+            return ColorHelper.RgbValuesToColor(random.Next(64, 224), random.Next(64, 224), random.Next(64, 224));
+        }
+    }
+
     public static class SharedDateTimeHelper
     {
         public static string FormatIso8601(this DateTimeOffset time) => time.ToString("o", System.Globalization.CultureInfo.InvariantCulture);

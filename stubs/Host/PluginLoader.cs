@@ -1,6 +1,8 @@
 // The host's part of loading plugins, for the start and the tests: configurators, the service container, plugins.
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Plugins.Loaders;
@@ -90,6 +92,31 @@ namespace Host
                 }
             }
             return loader;
+        }
+
+        /// <summary>
+        /// A timeline from a JSON file, through the factory registered for its source type:
+        /// {"sourceTypeName", "displayName", "timelineKey", "properties": {...}}.
+        /// </summary>
+        public Timeline LoadTimeline(string file)
+        {
+            var json = JsonNode.Parse(File.ReadAllText(file))!;
+            var sourceTypeName = (string)json["sourceTypeName"]!;
+            var timeline = Registry.Create(sourceTypeName, sourceTypeName);
+            timeline.DisplayName = (string?)json["displayName"];
+            timeline.TimelineKey = (string?)json["timelineKey"];
+            foreach (var (name, value) in json["properties"]?.AsObject() ?? new JsonObject())
+            {
+                // Text and flags are stored as such; other values are converted when a property reads them.
+                var element = JsonSerializer.SerializeToElement(value);
+                timeline.Properties[name] = element.ValueKind switch
+                {
+                    JsonValueKind.String => element.GetString()!,
+                    JsonValueKind.True or JsonValueKind.False => element.GetBoolean(),
+                    _ => element,
+                };
+            }
+            return timeline;
         }
 
         /// <summary>The document of the first registered retriever, in call order, that tells one.</summary>

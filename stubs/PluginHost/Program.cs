@@ -1,7 +1,14 @@
 // The start: loads the plugins through the host stand-in's loader and runs one job (see README).
 using System.Globalization;
 using System.Reflection;
+using ClientPlugins.Timelines.OutlookCalendar;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Host;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
@@ -27,6 +34,8 @@ if (rest.Count == 0)
 using var loader = PluginLoader.Load(PluginLoader.FindPluginAssemblies(AppContext.BaseDirectory), new GlobalAppSettings(settingsFile));
 var command = rest[0];
 var arguments = rest.Skip(1).ToArray();
+try
+{
 switch (command)
 {
     case "plugins":
@@ -39,9 +48,29 @@ switch (command)
         var status = loader.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[0], ProductMajorPart = int.Parse(arguments[1]) }, ParseHandle(arguments[2]));
         Console.WriteLine(status?.ToString() ?? "none");
         break;
+    case "activities":
+        var timeline = loader.LoadTimeline(arguments[0]);
+        var activities = loader.Registry.ActivityFetchers[timeline.SourceTypeName]
+            .Enumerate(timeline, DayNumber(arguments[1]), DayNumber(arguments[2]), "", DefaultNodeBehavior.Expanded);
+        foreach (var activity in activities)
+            PrintActivity(activity);
+        break;
+    case "day":
+        LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(loader.LoadTimeline).ToArray());
+        break;
+    case "outlook-folders":
+        foreach (var folder in OutlookCalendarImporter.GetAllCalendarFolders())
+            Console.WriteLine($"{folder.Name}\t{folder.Id}");
+        break;
     default:
         Console.Error.WriteLine($"unknown command: {command}");
         return 2;
+}
+}
+catch (Exception e)
+{
+    Console.WriteLine($"error: {e.GetType().Name}: {e.Message}");
+    return 1;
 }
 return 0;
 
@@ -60,6 +89,16 @@ void ListPlugins()
                 (attribute == null ? "" : $" (cache {attribute.DocumentCacheOption}, call order {attribute.CallOrder})"));
         }
     }
+    var registry = loader.Registry;
+    foreach (var type in registry.TimelineTypes.Values)
+        Console.WriteLine($"timeline type {type.TypeName} of {type.Spec}: {type.GetDefaultDisplayName()}" +
+            (registry.TimelineFactories.ContainsKey(type.TypeName) ? ", factory" : "") + (type.AllowMultipleInstances ? ", multiple instances" : "") +
+            string.Concat(registry.EntityFactories.GetValueOrDefault(type.TypeName, []).Select(f => $", entity {f.Type.Name}")));
+    foreach (var source in registry.SourceTypes.Values)
+        Console.WriteLine($"source type {source.SourceTypeName}: {source.Name}" +
+            (registry.AddTimelinePages.TryGetValue(source.SourceTypeName, out var page) ? $", page {page.Method.ReturnType.Name}" : "") +
+            (registry.ActivityFetchers.TryGetValue(source.SourceTypeName, out var fetcher) ? $", fetcher {fetcher.GetType().Name}" : "") +
+            (registry.DayViewLoaders.TryGetValue(source.SourceTypeName, out var dayLoader) ? $", day-view loader {dayLoader.GetType().Name}" : ""));
 }
 
 void FindDocuments(string processName, int majorVersion, int processId, nint windowHandle)
@@ -86,6 +125,45 @@ void FindDocuments(string processName, int majorVersion, int processId, nint win
         }
     }
 }
+
+void LoadDay(int day, Timeline[] timelines)
+{
+    var shift = loader.Settings.GetSnapshot().GetDayStartShift();
+    var results = new Dictionary<Timeline, (DayViewLoadResult? Result, Exception? Error)>();
+    loader.Registry.DayViewLoaders[timelines[0].SourceTypeName].BeginLoad(
+        timelines.ToDictionary(t => t, t => (object)t.Timestamp), day.AsStartDateTime(shift), day.AsEndDateTime(shift),
+        (loaded, error) =>
+        {
+            lock (results)
+                foreach (var (timeline, result) in loaded)
+                    results[timeline] = (result, error);
+        });
+    Exception? failure = null;
+    try
+    {
+        ThreadHelper.WaitForWorkItems();
+    }
+    catch (AggregateException e)
+    {
+        failure = e.InnerException;
+    }
+
+    foreach (var timeline in timelines)
+    {
+        Console.WriteLine($"== {timeline.DisplayName}");
+        var (result, error) = results.GetValueOrDefault(timeline, (null, failure));
+        if (result == null)
+            Console.WriteLine($"error: {error?.GetType().Name}: {error?.Message}");
+        else
+            foreach (var activity in result.Activities.OrderBy(a => a.StartTime))
+                PrintActivity(activity);
+    }
+}
+
+static void PrintActivity(Activity activity) =>
+    Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm:ss}\t{activity.EndTime:yyyy-MM-dd HH:mm:ss}\t{activity.Group?.DisplayName}\t{activity.DisplayName ?? activity.Description}");
+
+static int DayNumber(string day) => int.Parse(DateTime.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture).ToString("yyyyMMdd"), CultureInfo.InvariantCulture);
 
 static nint ParseHandle(string text) => text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
     ? nint.Parse(text[2..], NumberStyles.HexNumber, CultureInfo.InvariantCulture)

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard;
 
@@ -9,7 +9,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard;
 /// </summary>
 public partial class AddOutlookCalendarSourceTimelineView : ViewControl {
     /// <summary>
-    /// The view has no content of its own; content is supplied by the base view control.
+    /// Lists the calendar folders of the page model, a check box each.
     /// </summary>
     public AddOutlookCalendarSourceTimelineView() {
         InitializeComponent();

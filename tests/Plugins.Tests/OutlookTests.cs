@@ -1,0 +1,69 @@
+using ClientPlugins.Timelines.OutlookCalendar;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Xunit;
+
+namespace Plugins.Tests;
+
+public class OutlookTests
+{
+    private const string SourceType = OutlookCalendarPlugin.SourceTypeName;
+
+    [Fact]
+    public void Registration_TimelineTypeSourceTypePageFetcherAndLoader()
+    {
+        using var host = new TestHost();
+        var registry = host.Loader.Registry;
+        Assert.True(registry.TimelineTypes[OutlookCalendarPlugin.TimelineTypeName].AllowMultipleInstances);
+        Assert.IsType<OutlookCalendarTimeline>(registry.Create(SourceType, OutlookCalendarPlugin.TimelineTypeName));
+        Assert.True(registry.SourceTypes.ContainsKey(SourceType));
+        Assert.IsType<AddOutlookCalendarSourceTimelineViewModel>(registry.AddTimelinePages[SourceType]());
+        Assert.IsType<OutlookCalendarActivityFetcher>(registry.ActivityFetchers[SourceType]);
+        Assert.IsType<OutlookCalendarDayViewLoader>(registry.DayViewLoaders[SourceType]);
+    }
+
+    [Fact]
+    public void DayView_ReportsTheComFailureForThatTimeline()
+    {
+        using var host = new TestHost();
+        var timeline = (OutlookCalendarTimeline)host.Loader.Registry.Create(SourceType, OutlookCalendarPlugin.TimelineTypeName);
+        timeline.OutlookCalendars.Add(new OutlookCalendar { Name = "Calendar" });
+        var reports = new List<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
+        host.Loader.Registry.DayViewLoaders[SourceType].BeginLoad(new() { [timeline] = 0L }, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), (r, e) => reports.Add((r, e)));
+        ThreadHelper.WaitForWorkItems();
+
+        var (results, error) = Assert.Single(reports);
+        Assert.Null(results[timeline]);
+        Assert.NotNull(error);
+    }
+
+    [Fact]
+    public void Groups_FirstCategoryOrTheDefaultGroup()
+    {
+        var groups = new OutlookGroups { new Group { DisplayName = "Work" }, new Group { DisplayName = "Travel" } };
+        Assert.Throws<Exception>(() => groups.GetGroup("Work"));
+
+        var first = new Group { DisplayName = "First calendar" };
+        groups.SetDefaultGroup(first);
+        var second = new Group { DisplayName = "Second calendar" };
+        groups.SetDefaultGroup(second);
+        Assert.DoesNotContain(first, groups);
+
+        Assert.Equal("Travel", groups.GetGroup("Travel; Work").DisplayName);
+        Assert.Same(second, groups.GetGroup("Holiday; Work"));
+        Assert.Same(second, groups.GetGroup("work"));
+        Assert.Same(second, groups.GetGroup(""));
+    }
+
+    [Fact]
+    public void CategoryColors_KnownIndexesOnly()
+    {
+        Assert.Equal(ColorHelper.RgbValuesToColor(225, 225, 225), OutlookGroups.MapOutlookColorToColor(0));
+        Assert.Equal(ColorHelper.RgbValuesToColor(254, 214, 234), OutlookGroups.MapOutlookColorToColor(25));
+        Assert.Throws<ArgumentOutOfRangeException>(() => OutlookGroups.MapOutlookColorToColor(26));
+        Assert.Throws<ArgumentOutOfRangeException>(() => OutlookGroups.MapOutlookColorToColor(-1));
+    }
+}
