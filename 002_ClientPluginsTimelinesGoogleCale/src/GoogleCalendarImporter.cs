@@ -1,12 +1,12 @@
 using System;
 using ManicTime.GoogleCalendar;
 using System.Linq;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.Reporting.ActivityReport;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
@@ -50,18 +50,18 @@ public class GoogleCalendarImporter
                         }
 
                         var eventStartTime = a.StartTime;
-                        // Both comparisons are strict, so an event starting exactly on a shifted
-                        // boundary is dropped; only the start is checked, not the end.
-                        var isBetweenSelectedDates = (eventStartTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(shift)) && 
+                        // An event starting exactly at the day start belongs to that day, one
+                        // starting at the day end to the next; only the start is checked, not the end.
+                        var isBetweenSelectedDates = (eventStartTime.DateTime.FromUnshiftedDateTime() >= from.AsStartDate(shift)) && 
                                                      (eventStartTime.DateTime.FromUnshiftedDateTime() < to.AsStartDate(shift));
                         return isBetweenSelectedDates;
                     })
                     .Select(a =>
                     {
                         var activity = createActivity();
-                        // Prefixing with the group id keeps source ids distinct when the same
-                        // event id appears in two calendars.
-                        activity.SourceId = group.GroupId + "-" + a.Id;
+                        // Prefixing with the calendar's source id keeps source ids distinct when
+                        // the same event id appears in two calendars.
+                        activity.SourceId = group.SourceId + "-" + a.Id;
                         activity.DisplayName = a.Summary + (string.IsNullOrEmpty(a.Location) ? "" : $" ({a.Location})");
                         var description = a.Description;
                         activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(description);

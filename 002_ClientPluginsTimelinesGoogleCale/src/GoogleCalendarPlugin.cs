@@ -1,8 +1,14 @@
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Plugins.Commands;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Plugins.Activities;
+using System;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Client.Plugins.Loaders;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Plugins.Commands;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Activities;
 
 
 namespace ClientPlugins.Timelines.GoogleCalendar
@@ -13,6 +19,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public const string SourceTypeName = "ManicTime/GoogleCalendar";
         public const string TimelineTypeName = "ManicTime/GoogleCalendar";
         private const string NameKey = "ManicTime.Plugin.GoogleCalendar.Name";
+
+        public GoogleCalendarPlugin(ITranslator translator, ISourceTypeRegistry sourceTypeRegistry, GoogleCalendarDayViewLoader loader, Func<AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel, GoogleCalendarActivityFetcher googleCalendarActivityFetcher)
+        {
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(NameKey), 4).WithHelpTopic(WebTopics.HelpAddGoogleTimeline));
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, createAddGoogleCalendarTimelineViewModel);
+            sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, googleCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
+        }
 
         [DynamicTimeline]
         public TimelineType GoogleCalendar(PluginContext context)
@@ -27,8 +41,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 TimelineTypeName,
                 () => new GoogleCalendarTimeline(
                     timelineType,
-                    "Show in {0}",
-                    "TimelineImporting.ViewInGC.Hover",
+                    TimelineTypeName,
+                    TimelineTypeName,
                     t => t.TimelineType.GetDefaultDisplayName()
                 ),
                 () => translator.GetTranslation(NameKey),

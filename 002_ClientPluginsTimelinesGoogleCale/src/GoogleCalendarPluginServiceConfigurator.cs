@@ -1,7 +1,8 @@
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using ManicTime;
 using ManicTime.GoogleCalendar;
 using Microsoft.Extensions.DependencyInjection;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
@@ -24,5 +25,6 @@ public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<GoogleCalendarImporter>();
         services.AddSingleton<GoogleCalendarDayViewLoader>();
         services.AddSingleton<GoogleCalendarActivityFetcher>();
+        services.AddTransient<AddGoogleCalendarTimelineViewModel>();
     }
 }

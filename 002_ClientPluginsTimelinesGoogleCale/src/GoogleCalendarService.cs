@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

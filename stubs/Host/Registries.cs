@@ -87,7 +87,7 @@ namespace Finkit.ManicTime.Client.Plugins.Loaders
 namespace Host
 {
     /// <summary>Keeps what the plugins register, and creates timelines and their entities from it.</summary>
-    public class Registry : ITimelineTypeRegistry, ISourceTypeRegistry, ITimelineFactory, Finkit.ManicTime.Plugins.Timelines.ITimelineEntityFactory, ITranslator
+    public class Registry : ITimelineTypeRegistry, ISourceTypeRegistry, ITimelineFactory, Finkit.ManicTime.Plugins.ITimelineEntityFactory, ITranslator
     {
         public Dictionary<string, TimelineType> TimelineTypes { get; } = new();
         public Dictionary<string, Func<Timeline>> TimelineFactories { get; } = new();

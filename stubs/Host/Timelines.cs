@@ -86,6 +86,11 @@ namespace Finkit.ManicTime.Plugins.Timelines
             _ => default!,
         };
     }
+}
+
+namespace Finkit.ManicTime.Plugins
+{
+    using Finkit.ManicTime.Plugins.Timelines;
 
     /// <summary>Creates the groups and activities of a timeline, through the factories its plugin registered.</summary>
     public interface ITimelineEntityFactory
@@ -94,7 +99,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
     }
 }
 
-namespace Finkit.ManicTime.Plugins
+namespace Finkit.ManicTime.Plugins.Commands
 {
     /// <summary>Action roles of timeline types.</summary>
     public static class TimelineActionRoles

@@ -1,6 +1,7 @@
 // The start: loads the plugins through the host stand-in's loader and runs one job (see README).
 using System.Globalization;
 using System.Reflection;
+using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.OutlookCalendar;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
@@ -9,6 +10,8 @@ using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using Host;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,6 +60,18 @@ switch (command)
         break;
     case "day":
         LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(loader.LoadTimeline).ToArray());
+        break;
+    case "google-signin":
+        // The sign-in stand-in: a fresh token response, stored as a finished sign-in stores it.
+        var contentDir = loader.Plugins.Single(p => p.Assembly == typeof(GoogleCalendarService).Assembly).Context.ContentDir;
+        new FileDataStore(contentDir, true).StoreAsync(arguments[0], new TokenResponse
+        {
+            AccessToken = Guid.NewGuid().ToString("N"),
+            RefreshToken = Guid.NewGuid().ToString("N"),
+            ExpiresInSeconds = 3600,
+            IssuedUtc = DateTime.UtcNow,
+        }).Wait();
+        Console.WriteLine($"signed in: {arguments[0]}");
         break;
     case "outlook-folders":
         foreach (var folder in OutlookCalendarImporter.GetAllCalendarFolders())

@@ -5,12 +5,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows;
-    using Oblatix.CyveTor.Common;
-    using Oblatix.CyveTor.Client.Main.Views;
-    using Oblatix.CyveTor.Client.Views;
-    using Oblatix.CyveTor.Common.Core;
-    using Oblatix.CyveTor.Common.Localization;
-    using Oblatix.CyveTor.Shared.Helpers;
+    using Finkit.ManicTime.Common;
+    using Finkit.ManicTime.Client.Main.Views;
+    using Finkit.ManicTime.Client.Views;
+    using Finkit.ManicTime.Common.Core;
+    using Finkit.ManicTime.Common.Localization;
+    using Finkit.ManicTime.Shared.Helpers;
     using Google.Apis.Auth.OAuth2;
 
     /// <summary>
@@ -276,8 +276,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 {
                     return false;
                 }
-                timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(Constants.GoogleCalendarTimelineSourceType, Constants.GoogleCalendarTimelineTypeName);
-                timeline.SourceTypeName = Constants.GoogleCalendarTimelineSourceType;
+                timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(GoogleCalendarPlugin.SourceTypeName, GoogleCalendarPlugin.TimelineTypeName);
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.SourceAddress = string.Empty;
                 timeline.TimelineKey = this.Email;
             }
