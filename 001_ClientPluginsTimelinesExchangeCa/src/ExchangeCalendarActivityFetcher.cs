@@ -1,6 +1,4 @@
-using Finkit.ManicTime.Activities;
 using Finkit.ManicTime.Common.Servers.Repositories;
-using Finkit.ManicTime.Groups;
 using Finkit.ManicTime.Instants;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
@@ -43,10 +41,10 @@ public class ExchangeCalendarActivityFetcher : Finkit.ManicTime.Client.Plugins.I
         var firstActivityGroup = _timelineEntityFactory.Create<Group>(timeline);
 
         // Blocks on the async fetch through Result; the day numbers are turned into dates through
-        // the app settings first.
+        // the app settings first, the last day up to its end.
         var calendarItems =
             _office365CalenderService.GetCalenderEntries(_credentials, DayStamp.FromInt(startDate).SelectFromSettings(_globalAppSettings).ToDateTime(),
-                    DayStamp.FromInt(endDate).SelectFromSettings(_globalAppSettings).ToDateTime()).Result
+                    DayStamp.FromInt(endDate).SelectFromSettings(_globalAppSettings).ToDateTime().AddDays(1)).Result
                 .OrderBy(a => a.EndTime);
 
         // Activities are yielded lazily, so each one is built only as the caller iterates.
@@ -54,9 +52,7 @@ public class ExchangeCalendarActivityFetcher : Finkit.ManicTime.Client.Plugins.I
         {
             var activity = _timelineEntityFactory.Create<Activity>(timeline);
             activity.Group = firstActivityGroup;
-            // Each activity starts one second before the meeting, so a meeting from 9:00 to 10:00
-            // gives 8:59:59 to 10:00.
-            activity.StartTime = calendarItem.StartTime.AddSeconds(-1);
+            activity.StartTime = calendarItem.StartTime;
             activity.EndTime = calendarItem.EndTime;
             activity.Description = calendarItem.Subject;
 

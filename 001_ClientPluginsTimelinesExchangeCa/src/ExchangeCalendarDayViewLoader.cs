@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Finkit.ManicTime.Activities;
 using Finkit.ManicTime.Common.Servers.Repositories;
-using Finkit.ManicTime.Groups;
 using Finkit.ManicTime.Instants;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;

@@ -75,9 +75,10 @@ public static class ExchangeCalendarImporter
 				string subject = calendarItem.Subject;
 				Location location = calendarItem.Location;
 				// For example, subject "Standup", location "Room 1" and category "Work" give
-				// "Standup(Room 1), [Work]". The comma follows the location even when there are no
-				// categories.
-				activity.DisplayName = subject + ((location != null && !string.IsNullOrEmpty(location.DisplayName)) ? ("(" + calendarItem.Location.DisplayName + "), ") : "") + ((calendarItem.Categories != null && calendarItem.Categories.Count > 0) ? ("[" + string.Join(", ", calendarItem.Categories) + "]") : "");
+				// "Standup(Room 1), [Work]". The comma stands only between a location and categories.
+				bool hasLocation = location != null && !string.IsNullOrEmpty(location.DisplayName);
+				bool hasCategories = calendarItem.Categories != null && calendarItem.Categories.Count > 0;
+				activity.DisplayName = subject + (hasLocation ? ("(" + calendarItem.Location.DisplayName + ")") : "") + (hasLocation && hasCategories ? ", " : "") + (hasCategories ? ("[" + string.Join(", ", calendarItem.Categories) + "]") : "");
 				activity.Group = group;
 				string detailsSubject = calendarItem.Subject;
 				activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, detailsSubject);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Logging;
 using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar;
@@ -86,7 +86,7 @@ public class Office365Authentication
             .AcquireTokenInteractive(AuthenticationConstants.GraphScopes)
             .ExecuteAsync(cancellationToken);
 
-        _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, "108401cd-6e53-4c47-9486-2cb5851fe2bf");
+        _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, SerializedTokenCacheFormat);
     }
 
     public async Task RefreshTokenSilentlyAsync(bool shouldAuthenticate, CancellationToken cancellationToken)
@@ -122,7 +122,7 @@ public class Office365Authentication
             var auth = await clientApp.AcquireTokenSilent(AuthenticationConstants.GraphScopes, accounts.FirstOrDefault())
                 .ExecuteAsync();
 
-            _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, "2a1b301d-d4a7-4019-88a3-f21492fff2e3");
+            _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, SerializedTokenCacheFormat);
         }
         catch (MsalUiRequiredException muiren)
         {

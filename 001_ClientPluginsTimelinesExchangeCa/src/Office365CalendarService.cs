@@ -1,9 +1,9 @@
 using System.Runtime.CompilerServices;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using ManicTime.Office365Calendar;
 using ManicTime.Office365Calendar.Models;
-using Oblatix.ManicTime.Client.Main.Logic;
+using Finkit.ManicTime.Client.Main.Logic;
 namespace ClientPlugins.Timelines.ExchangeCalendar;
 
 public class Office365CalendarService
@@ -107,6 +107,26 @@ public class Office365CalendarService
         timeline.Timestamp = _messageClient.SaveTimeline(timeline, CancellationToken.None).Result.Timestamp;
     }
 
+    /// <summary>
+    /// The items of the default calendars in from..to, with their times in local time, clipped to
+    /// from..to.
+    /// </summary>
+    public async Task<Office365CalendarEntry[]> GetCalenderEntries(Office365Credentials credentials, DateTime from, DateTime to)
+    {
+        var entries = new List<Office365CalendarEntry>();
+        await foreach (var calendar in GetSelectedCalendarsWithItems(from, to).ConfigureAwait(false))
+        {
+            foreach (var item in calendar.Items)
+            {
+                if (CalendarItemService.GetTimes(item, TimeZoneInfo.Local, from, to) is { } times)
+                {
+                    entries.Add(new Office365CalendarEntry(item.Subject, times.StartTime, times.EndTime));
+                }
+            }
+        }
+        return entries.ToArray();
+    }
+
     public async Task<Office365Calendar[]> GetCalendars(ExchangeCalendarTimeline? timeline = null)
     {
         await EnsureAuthenticatedAsync(timeline).ConfigureAwait(false);
@@ -121,3 +141,6 @@ public class Office365CalendarService
         return await _dataAccessApi.GetCalendarTimeZoneSetting(_credentials.AccessToken).ConfigureAwait(false);
     }
 }
+
+/// <summary>A calendar item with its times in local time.</summary>
+public record Office365CalendarEntry(string Subject, DateTime StartTime, DateTime EndTime);

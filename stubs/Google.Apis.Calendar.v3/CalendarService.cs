@@ -1,7 +1,7 @@
 // Stand-in for Google.Apis.Calendar.v3 (not served): calendar list, events and colours, read from the calendar
 // data file that GOOGLE_CALENDAR_DATA names (default: calendar.json in the current folder).
 using System.Net;
-using System.Text.Json;
+using CalendarServer;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
@@ -16,7 +16,7 @@ namespace Google.Apis.Calendar.v3
             if ((initializer.HttpClientInitializer as UserCredential)?.Token?.AccessToken == null)
                 throw new GoogleApiException("calendar", "Request had invalid authentication credentials.") { HttpStatusCode = HttpStatusCode.Unauthorized };
             var file = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_DATA") ?? "calendar.json";
-            var data = JsonSerializer.Deserialize<CalendarData>(File.ReadAllText(file), new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
+            var data = CalendarData.Read(file);
             CalendarList = new CalendarListResource(data);
             Events = new EventsResource(data);
             Colors = new ColorsResource(data);
@@ -40,12 +40,20 @@ namespace Google.Apis.Calendar.v3
         public abstract T Execute();
     }
 
-    public class CalendarListResource(CalendarData data)
+    public class CalendarListResource
     {
+        private readonly CalendarData data;
+
+        internal CalendarListResource(CalendarData data) => this.data = data;
+
         public ListRequest List() => new(data);
 
-        public class ListRequest(CalendarData data) : DataRequest<Data.CalendarList>
+        public class ListRequest : DataRequest<Data.CalendarList>
         {
+            private readonly CalendarData data;
+
+            internal ListRequest(CalendarData data) => this.data = data;
+
             public override Data.CalendarList Execute() => new()
             {
                 Items = data.Calendars.Select(c => new CalendarListEntry
@@ -54,20 +62,29 @@ namespace Google.Apis.Calendar.v3
                     Summary = c.Name,
                     Description = c.Description,
                     BackgroundColor = c.Color,
-                    ColorId = data.ColorId(c.Color),
+                    ColorId = c.Color == null ? null : (Array.IndexOf(ColorsResource.Palette(data), c.Color) + 1).ToString(),
                     Primary = c.IsDefault,
                 }).ToList(),
             };
         }
     }
 
-    public class EventsResource(CalendarData data)
+    public class EventsResource
     {
+        private readonly CalendarData data;
+
+        internal EventsResource(CalendarData data) => this.data = data;
+
         public ListRequest List(string calendarId) => new(data, calendarId);
 
         /// <summary>The events of a calendar that end after TimeMin and start before TimeMax, a page of MaxResults at a time.</summary>
-        public class ListRequest(CalendarData data, string calendarId) : DataRequest<Data.Events>
+        public class ListRequest : DataRequest<Data.Events>
         {
+            private readonly CalendarData data;
+            private readonly string calendarId;
+
+            internal ListRequest(CalendarData data, string calendarId) => (this.data, this.calendarId) = (data, calendarId);
+
             public DateTimeOffset? TimeMinDateTimeOffset { get; set; }
             public DateTimeOffset? TimeMaxDateTimeOffset { get; set; }
             public bool? SingleEvents { get; set; }
@@ -106,57 +123,28 @@ namespace Google.Apis.Calendar.v3
         }
     }
 
-    public class ColorsResource(CalendarData data)
+    public class ColorsResource
     {
+        private readonly CalendarData data;
+
+        internal ColorsResource(CalendarData data) => this.data = data;
+
         public GetRequest Get() => new(data);
 
+        internal static string[] Palette(CalendarData data) => data.Calendars.Select(c => c.Color).OfType<string>().Distinct().ToArray();
+
         /// <summary>The palette: one colour id for each colour the calendars use.</summary>
-        public class GetRequest(CalendarData data) : DataRequest<Data.Colors>
+        public class GetRequest : DataRequest<Data.Colors>
         {
+            private readonly CalendarData data;
+
+            internal GetRequest(CalendarData data) => this.data = data;
+
             public override Data.Colors Execute() => new()
             {
-                Calendar = data.Palette.Select((color, i) => (color, i)).ToDictionary(c => (c.i + 1).ToString(), c => new ColorDefinition { Background = c.color }),
+                Calendar = Palette(data).Select((color, i) => (color, i)).ToDictionary(c => (c.i + 1).ToString(), c => new ColorDefinition { Background = c.color }),
             };
         }
-    }
-
-    /// <summary>The calendar data file: the mailbox time zone and the calendars with their items (times in the item's time zone, else the mailbox's).</summary>
-    public class CalendarData
-    {
-        public string TimeZone { get; set; } = "UTC";
-        public List<CalendarEntry> Calendars { get; set; } = new();
-
-        internal string[] Palette => Calendars.Select(c => c.Color).OfType<string>().Distinct().ToArray();
-
-        internal string? ColorId(string? color) => color == null ? null : (Array.IndexOf(Palette, color) + 1).ToString();
-
-        internal DateTimeOffset ToOffset(DateTime time, CalendarItemEntry item)
-        {
-            var zone = TimeZoneInfo.FindSystemTimeZoneById(item.TimeZone ?? TimeZone);
-            return new DateTimeOffset(time, zone.GetUtcOffset(time));
-        }
-    }
-
-    public class CalendarEntry
-    {
-        public string Id { get; set; } = "";
-        public string Name { get; set; } = "";
-        public string? Description { get; set; }
-        public string? Color { get; set; }
-        public bool IsDefault { get; set; }
-        public List<CalendarItemEntry> Items { get; set; } = new();
-    }
-
-    public class CalendarItemEntry
-    {
-        public string Id { get; set; } = "";
-        public string Subject { get; set; } = "";
-        public string? Location { get; set; }
-        public string? Description { get; set; }
-        public DateTime Start { get; set; }
-        public DateTime End { get; set; }
-        public string? TimeZone { get; set; }
-        public bool IsAllDay { get; set; }
     }
 }
 
@@ -199,7 +187,7 @@ namespace Google.Apis.Calendar.v3.Data
         public string Date { get; set; }
         public DateTimeOffset? DateTimeDateTimeOffset { get; set; }
 
-        internal static EventDateTime Of(CalendarItemEntry item, DateTimeOffset time, DateTime clockTime) => item.IsAllDay
+        internal static EventDateTime Of(CalendarServer.CalendarItemEntry item, DateTimeOffset time, DateTime clockTime) => item.IsAllDay
             ? new EventDateTime { Date = clockTime.ToString("yyyy-MM-dd") }
             : new EventDateTime { DateTimeDateTimeOffset = time };
     }

@@ -6,7 +6,9 @@ using System.Text.Json.Nodes;
 using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Plugins.Loaders;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
@@ -54,6 +56,8 @@ namespace Host
             services.AddSingleton<ITimelineFactory>(registry);
             services.AddSingleton<ITimelineEntityFactory>(registry);
             services.AddSingleton<ITranslator>(registry);
+            services.AddSingleton<TimelinesMessageClient>();
+            services.AddSingleton<IPE, PasswordProtection>();
             services.AddLogging(logging => logging.AddConsole(o => o.LogToStandardErrorThreshold = LogLevel.Trace));
 
             var dataDir = settings.GetSnapshot().DataDir();

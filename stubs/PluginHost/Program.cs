@@ -1,10 +1,13 @@
 // The start: loads the plugins through the host stand-in's loader and runs one job (see README).
 using System.Globalization;
 using System.Reflection;
+using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.OutlookCalendar;
 using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -52,14 +55,25 @@ switch (command)
         Console.WriteLine(status?.ToString() ?? "none");
         break;
     case "activities":
-        var timeline = loader.LoadTimeline(arguments[0]);
+        var timeline = LoadTimeline(arguments[0]);
         var activities = loader.Registry.ActivityFetchers[timeline.SourceTypeName]
             .Enumerate(timeline, DayNumber(arguments[1]), DayNumber(arguments[2]), "", DefaultNodeBehavior.Expanded);
         foreach (var activity in activities)
             PrintActivity(activity);
         break;
     case "day":
-        LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(loader.LoadTimeline).ToArray());
+        LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(LoadTimeline).ToArray());
+        break;
+    case "exchange-import":
+        var exchangeTimeline = (ExchangeCalendarTimeline)LoadTimeline(arguments[0]);
+        var dayStartShift = loader.Settings.GetSnapshot().GetDayStartShift();
+        var exchangeDay = DayNumber(arguments[1]);
+        var entities = loader.Services.GetRequiredService<ITimelineEntityFactory>();
+        // The host's password protection is not here: the stored password is passed as it is.
+        var events = ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => entities.Create<Group>(exchangeTimeline), () => entities.Create<Activity>(exchangeTimeline),
+            exchangeDay.AsStartDateTime(dayStartShift), exchangeDay.AsEndDateTime(dayStartShift), loader.Services.GetRequiredService<Office365CalendarService>(), password => password, dayStartShift);
+        foreach (var activity in events.OrderBy(a => a.StartTime))
+            PrintActivity(activity);
         break;
     case "google-signin":
         // The sign-in stand-in: a fresh token response, stored as a finished sign-in stores it.
@@ -139,6 +153,15 @@ void FindDocuments(string processName, int majorVersion, int processId, nint win
             Console.WriteLine($"error: {e.GetType().Name}: {e.Message}");
         }
     }
+}
+
+// The sign-in stand-in for Office 365: a timeline that holds an access token gives its credentials, as a finished sign-in does.
+Timeline LoadTimeline(string file)
+{
+    var timeline = loader.LoadTimeline(file);
+    if (timeline is ExchangeCalendarTimeline { AccessToken: not null } exchangeCalendarTimeline)
+        loader.Services.GetRequiredService<Office365Credentials>().SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+    return timeline;
 }
 
 void LoadDay(int day, Timeline[] timelines)

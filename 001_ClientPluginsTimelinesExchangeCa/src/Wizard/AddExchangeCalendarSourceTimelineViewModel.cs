@@ -303,8 +303,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // or UpdateTimeline.
                 if (State.EditedTimeline == null)
                 {
-                    timeline = (ExchangeCalendarTimeline)timelineFactory.Create("ExchangeCalendar", "ExchangeCalendar");
-                    timeline.SourceTypeName = "ExchangeCalendar";
+                    timeline = (ExchangeCalendarTimeline)timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.SourceTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName);
+                    timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
                 }
                 else
                 {
