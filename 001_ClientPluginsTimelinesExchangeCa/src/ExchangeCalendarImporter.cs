@@ -24,7 +24,7 @@ public static class ExchangeCalendarImporter
 		{
 			// The fetch window is widened by one day on each side so that items crossing the day
 			// boundaries are returned. The builders below clip them back to from and to.
-			IEnumerable<CalendarItemType> calendarItems = ExchangeCalendarService.GetCalendarItems((string)passwordValue, decryptPassword((string)userNameValue), from.AddDays(-1.0), to.AddDays(1.0));
+			IEnumerable<CalendarItemType> calendarItems = ExchangeCalendarService.GetCalendarItems((string)userNameValue, decryptPassword((string)passwordValue), from.AddDays(-1.0), to.AddDays(1.0));
 			return ConstructOldStyleExchangeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
 		}
 		if (timeline.AccessToken != null)
@@ -142,6 +142,12 @@ public static class ExchangeCalendarImporter
 			// The legacy start is converted to local time before the exact match with the shifted
 			// day start.
 			if (calendarItemType.IsAllDayEvent && !(from.GetShiftedTime(dayStartShift) == calendarItemType.Start.ToLocalTime()))
+			{
+				continue;
+			}
+			// As in the new-style builder, a timed item of the widened window that does not overlap
+			// the day is skipped.
+			if (!calendarItemType.IsAllDayEvent && (calendarItemType.End.ToLocalTime() <= from || calendarItemType.Start.ToLocalTime() >= to))
 			{
 				continue;
 			}

@@ -1,5 +1,5 @@
-// Stand-in for the calendar servers that can't be had: Microsoft Graph's calendar calls (under /v1.0), answered
-// from the calendar data file, on loopback.
+// Stand-in for the calendar servers that can't be had: Microsoft Graph's calendar calls (under /v1.0) and Exchange
+// Web Services' FindItem (/EWS/Exchange.asmx, Basic authentication), answered from the calendar data file, on loopback.
 using System.Globalization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -16,6 +16,8 @@ namespace CalendarServer
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls(urls);
+            builder.WebHost.UseKestrelHttpsConfiguration();
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = LoopbackCertificate.Get()));
             var app = builder.Build();
             var data = CalendarData.Read(dataFile);
 
@@ -63,6 +65,8 @@ namespace CalendarServer
                 string Clock(DateTime time, CalendarItemEntry item, TimeZoneInfo zone) =>
                     (item.IsAllDay ? time : TimeZoneInfo.ConvertTime(data.ToOffset(time, item), zone).DateTime).ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture);
             });
+
+            app.MapPost("/EWS/Exchange.asmx", (HttpRequest request) => Ews.FindItem(request, data));
 
             return app;
         }

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Builder;
 
 namespace Plugins.Tests;
 
-/// <summary>The calendar server stand-in on loopback over test calendar data; the Office 365 plugin pointed at it.</summary>
+/// <summary>The calendar server stand-in on loopback over test calendar data (Graph over HTTP, EWS over HTTPS); the Office 365 plugin pointed at it.</summary>
 public sealed class CalendarServerFixture : IAsyncDisposable
 {
     public const string UserName = "user@example.com";
@@ -36,9 +36,10 @@ public sealed class CalendarServerFixture : IAsyncDisposable
                 new { id = "busy", name = "Busy", color = "#AA0000", isDefault = false, items = Enumerable.Range(1, 12).Select(i => Item($"p{i}", $"Slot {i}", $"2026-12-02T{i + 6:00}:00:00", $"2026-12-02T{i + 6:00}:30:00")).ToArray() },
             },
         }));
-        server = CalendarServer.Server.Create(DataFile, "http://127.0.0.1:0");
+        server = CalendarServer.Server.Create(DataFile, "http://127.0.0.1:0", "https://127.0.0.1:0");
         server.StartAsync().Wait();
-        Environment.SetEnvironmentVariable("GRAPH_BASE_ADDRESS", server.Urls.First() + "/v1.0/");
+        Environment.SetEnvironmentVariable("GRAPH_BASE_ADDRESS", server.Urls.First(u => u.StartsWith("http:")) + "/v1.0/");
+        Environment.SetEnvironmentVariable("EWS_ADDRESS", server.Urls.First(u => u.StartsWith("https:")) + "/EWS/Exchange.asmx");
     }
 
     public string DataFile { get; }

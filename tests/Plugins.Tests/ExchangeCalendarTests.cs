@@ -116,6 +116,26 @@ public class ExchangeCalendarTests : IDisposable
         Assert.Equal(new[] { "03 00:00-03 01:00 All calendars Late", "03 00:00-04 00:00 All calendars Trip" }, activities.Select(Line).Order());
     }
 
+    [Fact]
+    public void LegacyImport_OverExchangeWebServices_WithTheStoredUserNameAndPassword()
+    {
+        var timeline = (ExchangeCalendarTimeline)host.Loader.Registry.Create(SourceType, SourceType);
+        timeline.Properties["username"] = CalendarServerFixture.UserName;
+        timeline.Properties["password"] = CalendarServerFixture.Password;
+        var call = FromNewYork("2026-12-02T08:00:00");
+        Assert.Equal(new[]
+        {
+            "02 00:00-02 02:00 Exchange365WS Release(Lab)",
+            "02 00:00-03 00:00 Exchange365WS Holiday",
+            "02 09:00-02 09:30 Exchange365WS Standup(Room 1)[Team, Daily]",
+            $"{call:dd HH:mm}-{call.AddHours(1):dd HH:mm} Exchange365WS Call[Clients]",
+            "02 23:00-03 00:00 Exchange365WS Late",
+        }.Order(), Import(timeline, new DateTime(2026, 12, 2)).Select(Line).Order());
+
+        timeline.Properties["password"] = "wrong";
+        Assert.Throws<System.ServiceModel.Security.MessageSecurityException>(() => Import(timeline, new DateTime(2026, 12, 2)));
+    }
+
     private static int NoColorGroupColor => ColorHelper.RgbValuesToColor(166, 1, 27);
 
     private static DateTime FromNewYork(string time) => CalendarServerFixture.FromNewYork(time);

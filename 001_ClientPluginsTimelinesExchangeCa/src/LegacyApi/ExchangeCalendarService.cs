@@ -11,7 +11,8 @@ public class ExchangeCalendarService
 {
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
     {
-        const string url = "https://outlook.office365.com/EWS/Exchange.asmx";
+        // EWS_ADDRESS points the client at another server, such as one on this machine.
+        var url = Environment.GetEnvironmentVariable("EWS_ADDRESS") ?? "https://outlook.office365.com/EWS/Exchange.asmx";
 
         var binding = new BasicHttpBinding {
             Security = {
