@@ -7,12 +7,14 @@ using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Plugins.Loaders;
 using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
@@ -122,6 +124,33 @@ namespace Host
                 };
             }
             return timeline;
+        }
+
+        /// <summary>
+        /// Loads from..to for timelines of one source type through its day-view loader, in one call, as the day view
+        /// does: each timeline's result, or the error it was reported with (or that the loader's work ended in).
+        /// </summary>
+        public Dictionary<Timeline, (DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline[] timelines, DateTime from, DateTime to)
+        {
+            var results = new Dictionary<Timeline, (DayViewLoadResult? Result, Exception? Error)>();
+            Registry.DayViewLoaders[timelines[0].SourceTypeName].BeginLoad(timelines.ToDictionary(t => t, t => (object)t.Timestamp), from, to, (loaded, error) =>
+            {
+                lock (results)
+                    foreach (var (timeline, result) in loaded)
+                        results[timeline] = (result, error);
+            });
+            Exception? failure = null;
+            try
+            {
+                ThreadHelper.WaitForWorkItems();
+            }
+            catch (AggregateException e)
+            {
+                failure = e.InnerException;
+            }
+            foreach (var timeline in timelines.Where(t => !results.ContainsKey(t)))
+                results[timeline] = (null, failure);
+            return results;
         }
 
         /// <summary>The document of the first registered retriever, in call order, that tells one.</summary>

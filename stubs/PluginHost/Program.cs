@@ -4,14 +4,12 @@ using System.Reflection;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.OutlookCalendar;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
-using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
@@ -167,29 +165,11 @@ Timeline LoadTimeline(string file)
 void LoadDay(int day, Timeline[] timelines)
 {
     var shift = loader.Settings.GetSnapshot().GetDayStartShift();
-    var results = new Dictionary<Timeline, (DayViewLoadResult? Result, Exception? Error)>();
-    loader.Registry.DayViewLoaders[timelines[0].SourceTypeName].BeginLoad(
-        timelines.ToDictionary(t => t, t => (object)t.Timestamp), day.AsStartDateTime(shift), day.AsEndDateTime(shift),
-        (loaded, error) =>
-        {
-            lock (results)
-                foreach (var (timeline, result) in loaded)
-                    results[timeline] = (result, error);
-        });
-    Exception? failure = null;
-    try
-    {
-        ThreadHelper.WaitForWorkItems();
-    }
-    catch (AggregateException e)
-    {
-        failure = e.InnerException;
-    }
-
+    var results = loader.LoadDay(timelines, day.AsStartDateTime(shift), day.AsEndDateTime(shift));
     foreach (var timeline in timelines)
     {
         Console.WriteLine($"== {timeline.DisplayName}");
-        var (result, error) = results.GetValueOrDefault(timeline, (null, failure));
+        var (result, error) = results[timeline];
         if (result == null)
             Console.WriteLine($"error: {error?.GetType().Name}: {error?.Message}");
         else

@@ -1,10 +1,8 @@
 using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Microsoft.Extensions.DependencyInjection;
@@ -81,10 +79,7 @@ public class ExchangeCalendarTests : IDisposable
     public void DayView_FollowsEveryPageOfTheCalendarView()
     {
         var timeline = Timeline();
-        Dictionary<Timeline, DayViewLoadResult>? loaded = null;
-        host.Loader.Registry.DayViewLoaders[SourceType].BeginLoad(new() { [timeline] = 0L }, new DateTime(2026, 12, 2), new DateTime(2026, 12, 3), (r, e) => loaded = r);
-        ThreadHelper.WaitForWorkItems();
-        Assert.Equal(5, loaded![timeline].Activities.Length);
+        Assert.Equal(5, host.Loader.LoadDay([timeline], new DateTime(2026, 12, 2), new DateTime(2026, 12, 3))[timeline].Result!.Activities.Length);
 
         var busy = Import(Timeline("busy"), new DateTime(2026, 12, 2));
         Assert.Equal(12, busy.Length);

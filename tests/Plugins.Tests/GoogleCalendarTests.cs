@@ -1,9 +1,7 @@
 using System.Text.Json;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Google.Apis.Auth.OAuth2.Responses;
@@ -97,19 +95,16 @@ public class GoogleCalendarTests : IDisposable
     {
         var good = Timeline("key2");
         var bad = Timeline("key3", "work", "missing");
-        var reports = new Dictionary<Timeline, (DayViewLoadResult Result, Exception Error)>();
-        host.Loader.Registry.DayViewLoaders[SourceType].BeginLoad(new() { [bad] = 0L, [good] = 0L }, new DateTime(2026, 12, 2), new DateTime(2026, 12, 3),
-            (results, error) => { lock (reports) foreach (var (t, r) in results) reports[t] = (r, error); });
-        ThreadHelper.WaitForWorkItems();
+        var reports = host.Loader.LoadDay([bad, good], new DateTime(2026, 12, 2), new DateTime(2026, 12, 3));
 
         Assert.Null(reports[bad].Result);
-        Assert.Contains("missing", reports[bad].Error.ToString());
+        Assert.Contains("missing", reports[bad].Error!.ToString());
         // CalendarsToShow not set: the primary calendar.
         Assert.Equal(new[]
         {
             "02 00:00-02 01:00 Work Day start True",
             "02 00:00-03 00:00 Work Holiday True",
             "02 10:00-02 11:00 Work Review (Room 1) True",
-        }, Lines(reports[good].Result.Activities));
+        }, Lines(reports[good].Result!.Activities));
     }
 }

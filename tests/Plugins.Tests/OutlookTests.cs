@@ -1,8 +1,6 @@
 using ClientPlugins.Timelines.OutlookCalendar;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Helpers;
 using Xunit;
 
@@ -31,12 +29,8 @@ public class OutlookTests
         using var host = new TestHost();
         var timeline = (OutlookCalendarTimeline)host.Loader.Registry.Create(SourceType, OutlookCalendarPlugin.TimelineTypeName);
         timeline.OutlookCalendars.Add(new OutlookCalendar { Name = "Calendar" });
-        var reports = new List<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
-        host.Loader.Registry.DayViewLoaders[SourceType].BeginLoad(new() { [timeline] = 0L }, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), (r, e) => reports.Add((r, e)));
-        ThreadHelper.WaitForWorkItems();
-
-        var (results, error) = Assert.Single(reports);
-        Assert.Null(results[timeline]);
+        var (result, error) = host.Loader.LoadDay([timeline], new DateTime(2026, 12, 1), new DateTime(2026, 12, 2))[timeline];
+        Assert.Null(result);
         Assert.NotNull(error);
     }
 
