@@ -66,8 +66,14 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public string SourceTypeName { get; set; }
         public string SourceAddress { get; set; }
         public TimeSpan UpdateInterval { get; set; }
-        public int Color { get; set; }
         public long Timestamp { get; set; }
+
+        /// <summary>The timeline's colour, kept in the property bag.</summary>
+        public int Color
+        {
+            get => GetPropertyValueOrDefault<int>(nameof(Color));
+            set => Properties[nameof(Color)] = value;
+        }
 
         public string DisplayName
         {
