@@ -40,59 +40,59 @@ var command = rest[0];
 var arguments = rest.Skip(1).ToArray();
 try
 {
-switch (command)
-{
-    case "plugins":
-        ListPlugins();
-        break;
-    case "document":
-        FindDocuments(arguments[0], int.Parse(arguments[1]), int.Parse(arguments[2]), ParseHandle(arguments[3]));
-        break;
-    case "status":
-        var status = loader.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[0], ProductMajorPart = int.Parse(arguments[1]) }, ParseHandle(arguments[2]));
-        Console.WriteLine(status?.ToString() ?? "none");
-        break;
-    case "activities":
-        var timeline = LoadTimeline(arguments[0]);
-        var activities = loader.Registry.ActivityFetchers[timeline.SourceTypeName]
-            .Enumerate(timeline, DayNumber(arguments[1]), DayNumber(arguments[2]), "", DefaultNodeBehavior.Expanded);
-        foreach (var activity in activities)
-            PrintActivity(activity);
-        break;
-    case "day":
-        LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(LoadTimeline).ToArray());
-        break;
-    case "exchange-import":
-        var exchangeTimeline = (ExchangeCalendarTimeline)LoadTimeline(arguments[0]);
-        var dayStartShift = loader.Settings.GetSnapshot().GetDayStartShift();
-        var exchangeDay = DayNumber(arguments[1]);
-        var entities = loader.Services.GetRequiredService<ITimelineEntityFactory>();
-        // The host's password protection is not here: the stored password is passed as it is.
-        var events = ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => entities.Create<Group>(exchangeTimeline), () => entities.Create<Activity>(exchangeTimeline),
-            exchangeDay.AsStartDateTime(dayStartShift), exchangeDay.AsEndDateTime(dayStartShift), loader.Services.GetRequiredService<Office365CalendarService>(), password => password, dayStartShift);
-        foreach (var activity in events.OrderBy(a => a.StartTime))
-            PrintActivity(activity);
-        break;
-    case "google-signin":
-        // The sign-in stand-in: a fresh token response, stored as a finished sign-in stores it.
-        var contentDir = loader.Plugins.Single(p => p.Assembly == typeof(GoogleCalendarService).Assembly).Context.ContentDir;
-        new FileDataStore(contentDir, true).StoreAsync(arguments[0], new TokenResponse
-        {
-            AccessToken = Guid.NewGuid().ToString("N"),
-            RefreshToken = Guid.NewGuid().ToString("N"),
-            ExpiresInSeconds = 3600,
-            IssuedUtc = DateTime.UtcNow,
-        }).Wait();
-        Console.WriteLine($"signed in: {arguments[0]}");
-        break;
-    case "outlook-folders":
-        foreach (var folder in OutlookCalendarImporter.GetAllCalendarFolders())
-            Console.WriteLine($"{folder.Name}\t{folder.Id}");
-        break;
-    default:
-        Console.Error.WriteLine($"unknown command: {command}");
-        return 2;
-}
+    switch (command)
+    {
+        case "plugins":
+            ListPlugins();
+            break;
+        case "document":
+            FindDocuments(arguments[0], int.Parse(arguments[1]), int.Parse(arguments[2]), ParseHandle(arguments[3]));
+            break;
+        case "status":
+            var status = loader.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[0], ProductMajorPart = int.Parse(arguments[1]) }, ParseHandle(arguments[2]));
+            Console.WriteLine(status?.ToString() ?? "none");
+            break;
+        case "activities":
+            var timeline = LoadTimeline(arguments[0]);
+            var activities = loader.Registry.ActivityFetchers[timeline.SourceTypeName]
+                .Enumerate(timeline, DayNumber(arguments[1]), DayNumber(arguments[2]), "", DefaultNodeBehavior.Expanded);
+            foreach (var activity in activities)
+                PrintActivity(activity);
+            break;
+        case "day":
+            LoadDay(DayNumber(arguments[0]), arguments.Skip(1).Select(LoadTimeline).ToArray());
+            break;
+        case "exchange-import":
+            var exchangeTimeline = (ExchangeCalendarTimeline)LoadTimeline(arguments[0]);
+            var dayStartShift = loader.Settings.GetSnapshot().GetDayStartShift();
+            var exchangeDay = DayNumber(arguments[1]);
+            var entities = loader.Services.GetRequiredService<ITimelineEntityFactory>();
+            // The host's password protection is not here: the stored password is passed as it is.
+            var events = ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => entities.Create<Group>(exchangeTimeline), () => entities.Create<Activity>(exchangeTimeline),
+                exchangeDay.AsStartDateTime(dayStartShift), exchangeDay.AsEndDateTime(dayStartShift), loader.Services.GetRequiredService<Office365CalendarService>(), password => password, dayStartShift);
+            foreach (var activity in events.OrderBy(a => a.StartTime))
+                PrintActivity(activity);
+            break;
+        case "google-signin":
+            // The sign-in stand-in: a fresh token response, stored as a finished sign-in stores it.
+            var contentDir = loader.Plugins.Single(p => p.Assembly == typeof(GoogleCalendarService).Assembly).Context.ContentDir;
+            new FileDataStore(contentDir, true).StoreAsync(arguments[0], new TokenResponse
+            {
+                AccessToken = Guid.NewGuid().ToString("N"),
+                RefreshToken = Guid.NewGuid().ToString("N"),
+                ExpiresInSeconds = 3600,
+                IssuedUtc = DateTime.UtcNow,
+            }).Wait();
+            Console.WriteLine($"signed in: {arguments[0]}");
+            break;
+        case "outlook-folders":
+            foreach (var folder in OutlookCalendarImporter.GetAllCalendarFolders())
+                Console.WriteLine($"{folder.Name}\t{folder.Id}");
+            break;
+        default:
+            Console.Error.WriteLine($"unknown command: {command}");
+            return 2;
+    }
 }
 catch (Exception e)
 {
