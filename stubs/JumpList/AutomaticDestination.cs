@@ -13,7 +13,7 @@ namespace JumpList
             using var stream = root.OpenStream("DestList");
             var data = new byte[stream.Length];
             stream.ReadExactly(data);
-            return new Automatic.AutomaticDestination(path, Automatic.AutomaticDestination.ReadDestList(data));
+            return new Automatic.AutomaticDestination(Automatic.AutomaticDestination.ReadDestList(data));
         }
     }
 }
@@ -25,13 +25,11 @@ namespace JumpList.Automatic
 
     public class AutomaticDestination
     {
-        public AutomaticDestination(string sourceFile, IReadOnlyList<DestListEntry> destListEntries)
+        public AutomaticDestination(IReadOnlyList<DestListEntry> destListEntries)
         {
-            SourceFile = sourceFile;
             DestListEntries = destListEntries;
         }
 
-        public string SourceFile { get; }
         public IReadOnlyList<DestListEntry> DestListEntries { get; }
 
         /// <summary>

@@ -5,13 +5,12 @@ namespace UIAComWrapper
 {
     public sealed class ControlType
     {
-        public static readonly ControlType Window = new("Window");
         public static readonly ControlType Pane = new("Pane");
         public static readonly ControlType Group = new("Group");
         public static readonly ControlType ToolBar = new("ToolBar");
         public static readonly ControlType Edit = new("Edit");
         public static readonly ControlType Button = new("Button");
-        private static readonly ControlType[] All = [Window, Pane, Group, ToolBar, Edit, Button];
+        private static readonly ControlType[] All = [Pane, Group, ToolBar, Edit, Button];
 
         private ControlType(string programmaticName) => ProgrammaticName = programmaticName;
 
