@@ -15,6 +15,14 @@ namespace CalendarServer
         public static CalendarData Read(string file) =>
             JsonSerializer.Deserialize<CalendarData>(File.ReadAllText(file), new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
 
+        /// <summary>The items that overlap from..to (end after from, start before to), by start.</summary>
+        public IEnumerable<CalendarItemEntry> InView(IEnumerable<CalendarItemEntry> items, DateTimeOffset from, DateTimeOffset to) =>
+            items.Where(i => ToOffset(i.End, i) > from && ToOffset(i.Start, i) < to).OrderBy(i => ToOffset(i.Start, i));
+
+        /// <summary>A time of a request: one without an offset is UTC.</summary>
+        public static DateTimeOffset ParseTime(string text) =>
+            DateTimeOffset.Parse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+
         /// <summary>A time of an item (in the item's time zone, else the mailbox's) as an instant.</summary>
         public DateTimeOffset ToOffset(DateTime time, CalendarItemEntry item)
         {

@@ -25,14 +25,9 @@ namespace CalendarServer
 
             var envelope = await XDocument.LoadAsync(request.Body, LoadOptions.None, request.HttpContext.RequestAborted);
             var view = envelope.Descendants(Messages + "FindItem").Elements(Messages + "CalendarView").Single();
-            var from = ParseTime((string)view.Attribute("StartDate")!);
-            var to = ParseTime((string)view.Attribute("EndDate")!);
             var max = (int?)view.Attribute("MaxEntriesReturned") ?? int.MaxValue;
-
-            var inView = data.Calendars.Where(c => c.IsDefault).SelectMany(c => c.Items)
-                .Where(i => data.ToOffset(i.End, i) > from && data.ToOffset(i.Start, i) < to)
-                .OrderBy(i => data.ToOffset(i.Start, i))
-                .ToList();
+            var inView = data.InView(data.Calendars.Where(c => c.IsDefault).SelectMany(c => c.Items),
+                CalendarData.ParseTime((string)view.Attribute("StartDate")!), CalendarData.ParseTime((string)view.Attribute("EndDate")!)).ToList();
             var items = inView.Take(max).Select(i => new XElement(Types + "CalendarItem",
                 new XElement(Types + "ItemId", new XAttribute("Id", i.Id)),
                 new XElement(Types + "Subject", i.Subject),
@@ -62,10 +57,6 @@ namespace CalendarServer
             var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization["Basic ".Length..]));
             return data.UserName != null && credentials == data.UserName + ":" + data.Password;
         }
-
-        // A time without an offset is UTC.
-        private static DateTimeOffset ParseTime(string text) =>
-            DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
 
         private static string Utc(DateTimeOffset time) => time.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss'Z'", CultureInfo.InvariantCulture);
     }

@@ -40,9 +40,7 @@ namespace CalendarServer
                 if (calendar == null)
                     return Results.Json(new { error = new { code = "ErrorItemNotFound", message = "The specified object was not found in the store." } }, statusCode: 404);
                 var zone = TimeZoneInfo.FindSystemTimeZoneById(PreferredTimeZone(request) ?? "UTC");
-                var from = ParseTime(startDateTime);
-                var to = ParseTime(endDateTime);
-                var items = calendar.Items.Where(i => data.ToOffset(i.End, i) > from && data.ToOffset(i.Start, i) < to).OrderBy(i => data.ToOffset(i.Start, i)).ToList();
+                var items = data.InView(calendar.Items, CalendarData.ParseTime(startDateTime), CalendarData.ParseTime(endDateTime)).ToList();
                 var offset = skip ?? 0;
                 var page = new Dictionary<string, object?>
                 {
@@ -73,9 +71,5 @@ namespace CalendarServer
 
         private static string? PreferredTimeZone(HttpRequest request) =>
             request.Headers["Prefer"].Select(p => p?.Trim()).FirstOrDefault(p => p != null && p.StartsWith("outlook.timezone="))?["outlook.timezone=".Length..].Trim('"');
-
-        // A time without an offset is UTC.
-        private static DateTimeOffset ParseTime(string text) =>
-            DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
     }
 }

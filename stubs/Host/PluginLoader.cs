@@ -52,7 +52,6 @@ namespace Host
             var registry = new Registry();
             var services = new ServiceCollection();
             services.AddSingleton(settings);
-            services.AddSingleton(registry);
             services.AddSingleton<ITimelineTypeRegistry>(registry);
             services.AddSingleton<ISourceTypeRegistry>(registry);
             services.AddSingleton<ITimelineFactory>(registry);
