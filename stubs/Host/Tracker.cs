@@ -156,14 +156,14 @@ namespace Finkit.ManicTime.Common.Win32.COM
 
     public static class ReflectionDynamicWrapperExtension
     {
-        /// <summary>A view of a late-bound object whose members read its properties through reflection.</summary>
+        /// <summary>A view of a late-bound object whose members read its properties through reflection; a member of a missing object reads as null.</summary>
         public static dynamic GetReflectedProperty(object target) => new ReflectedProperties(target);
 
         private sealed class ReflectedProperties(object target) : DynamicObject
         {
             public override bool TryGetMember(GetMemberBinder binder, out object? result)
             {
-                result = target.GetType().InvokeMember(binder.Name, BindingFlags.GetProperty, null, target, null);
+                result = target?.GetType().InvokeMember(binder.Name, BindingFlags.GetProperty, null, target, null);
                 return true;
             }
         }

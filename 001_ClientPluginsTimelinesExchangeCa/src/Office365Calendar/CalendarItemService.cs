@@ -6,13 +6,14 @@ namespace ManicTime.Office365Calendar;
 public static class CalendarItemService
 {
     /// <summary>
-    /// The item's start and end in the destination time zone, clipped to from..to; null when the
-    /// item lies outside from..to.
+    /// The item's start and end in the destination time zone (an all-day item keeps its date, as
+    /// Graph gives it at midnight with no real zone), clipped to from..to; null when the item lies
+    /// outside from..to.
     /// </summary>
     public static Office365CalendarItemStartEnd? GetTimes(CalendarItem item, TimeZoneInfo destinationTimeZone, DateTime from, DateTime to)
     {
-        var start = Convert(item.Start, destinationTimeZone);
-        var end = Convert(item.End, destinationTimeZone);
+        var start = item.IsAllDay ? item.Start.DateTime : Convert(item.Start, destinationTimeZone);
+        var end = item.IsAllDay ? item.End.DateTime : Convert(item.End, destinationTimeZone);
         if (end <= from || start >= to)
             return null;
 
