@@ -75,9 +75,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                 }
 
-                // Outlook restriction filter for items that overlap the range; dates are written
-                // in the current culture's short "g" format.
-                var filter = "[Start]<=\"" + to.ToString("g") + "\" AND [End]>=\"" + from.ToString("g") + "\"";
+                // Outlook restriction filter for items that overlap the range (start before its end,
+                // end after its start); dates are written in the current culture's short "g" format.
+                var filter = "[Start]<\"" + to.ToString("g") + "\" AND [End]>\"" + from.ToString("g") + "\"";
                 foreach (var outlookCalendarSettings in outlookCalendars)
                 {
                     dynamic calendar;
@@ -119,11 +119,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         bool isAllDayEvent = item.AllDayEvent;
 
                         // All-day events are kept only when their unshifted start is not after the
-                        // shifted start of the range; timed events must overlap the range and have
-                        // a positive length.
+                        // shifted start of the range; timed events must overlap the range (start
+                        // before its end, end after its start) and have a positive length.
                         var isIncluded = isAllDayEvent
                                              ? DateTimeHelper.FromUnshiftedDateTime(start) <= from.AsStartDate(dayStartShift)
-                                             : start <= to && end >= from && start < end;
+                                             : start < to && end > from && start < end;
 
                         if (isIncluded)
                         {

@@ -35,6 +35,24 @@ public class OutlookTests
     }
 
     [Fact]
+    public void Page_EditedTimelineWithTheDefaultCalendar_SavesTheTickedFolders()
+    {
+        using var host = new TestHost();
+        var timeline = (OutlookCalendarTimeline)host.Loader.Registry.Create(SourceType, OutlookCalendarPlugin.TimelineTypeName);
+        timeline.OutlookCalendars.Add(new OutlookCalendar { Name = "Calendar", Color = 1 });
+        timeline.OutlookCalendars.Add(new OutlookCalendar { Name = "Team", Color = 2, OutlookCalendarId = "team" });
+        var page = (AddOutlookCalendarSourceTimelineViewModel)host.Loader.Registry.AddTimelinePages[SourceType]();
+        page.State.EditedTimeline = timeline;
+        page.CalendarList = [Folder("team", true), Folder("trips", true), Folder("other", false)];
+
+        Assert.True(page.CanMoveToNextPage().Result);
+        Assert.Same(timeline, page.State.UpdatedTimelines.Single());
+        Assert.Equal(new[] { ("team", 2), ("trips", RandomColorGenerator.GetRandomColor("trips")) }, timeline.OutlookCalendars.Select(c => (c.OutlookCalendarId, c.Color)));
+    }
+
+    private static OutlookCalendarModelItem Folder(string id, bool ticked) => new() { OutlookCalendarFolder = new OutlookCalendarFolder { Id = id, Name = id }, IsChecked = ticked };
+
+    [Fact]
     public void Groups_FirstCategoryOrTheDefaultGroup()
     {
         var groups = new OutlookGroups { new Group { DisplayName = "Work" }, new Group { DisplayName = "Travel" } };

@@ -52,8 +52,9 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
             return Task.FromResult(false);
 
         var timeline = (OutlookCalendarTimeline)(State.EditedTimeline ?? timelineFactory.Create(OutlookCalendarPlugin.SourceTypeName, OutlookCalendarPlugin.TimelineTypeName));
-        // A calendar that stays ticked keeps its colour; a newly ticked one gets one of its own.
-        var colors = timeline.OutlookCalendars.ToDictionary(c => c.OutlookCalendarId, c => c.Color);
+        // A calendar that stays ticked keeps its colour; a newly ticked one gets one of its own. The
+        // default calendar, stored without an id, is no folder of the list.
+        var colors = timeline.OutlookCalendars.Where(c => c.OutlookCalendarId != null).ToDictionary(c => c.OutlookCalendarId, c => c.Color);
         timeline.OutlookCalendars = ticked.Select(folder => new OutlookCalendar {
             Name = folder.Name,
             OutlookCalendarId = folder.Id,
