@@ -1,4 +1,4 @@
-// Stand-in for the host application's day helpers: day numbers (yyyyMMdd ints) and the day start shift.
+// Stand-in for the host application's day helpers: day numbers (a count of days, since 0001-01-01) and the day start shift.
 using System.Globalization;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -17,9 +17,9 @@ namespace Finkit.ManicTime.Shared.DayStartShifting
         public static DayStartShift GetDayStartShift(this IGlobalAppSettingsSnapshot snapshot) =>
             new(TimeSpan.Parse(snapshot.Get<string>("DayStartShift") ?? "00:00:00", CultureInfo.InvariantCulture));
 
-        /// <summary>The start of the day number (yyyyMMdd) with the shift applied.</summary>
+        /// <summary>The start of the day number (days since 0001-01-01) with the shift applied.</summary>
         public static DateTime AsStartDateTime(this int day, TimeSpan dayStartShift) =>
-            DateTime.ParseExact(day.ToString(CultureInfo.InvariantCulture), "yyyyMMdd", CultureInfo.InvariantCulture) + dayStartShift;
+            DateOnly.FromDayNumber(day).ToDateTime(TimeOnly.MinValue) + dayStartShift;
 
         /// <summary>The end of the day number, which is the start of the next day.</summary>
         public static DateTime AsEndDateTime(this int day, TimeSpan dayStartShift) => day.AsStartDateTime(dayStartShift).AddDays(1);
@@ -50,7 +50,7 @@ namespace Finkit.ManicTime.Common
 
 namespace Finkit.ManicTime.Instants
 {
-    /// <summary>A day number (yyyyMMdd) with the day start shift it is read with.</summary>
+    /// <summary>A day number (days since 0001-01-01) with the day start shift it is read with.</summary>
     public readonly record struct DayStamp(int Day, TimeSpan DayStartShift)
     {
         public static DayStamp FromInt(int day) => new(day, TimeSpan.Zero);

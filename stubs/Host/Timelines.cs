@@ -167,7 +167,7 @@ namespace Finkit.ManicTime.Shared.ManicTimeGrammar
 
 namespace Finkit.ManicTime.Client.Plugins
 {
-    /// <summary>Gives the activities of a timeline over a range of day numbers (yyyyMMdd).</summary>
+    /// <summary>Gives the activities of a timeline over a range of day numbers (days since 0001-01-01).</summary>
     public interface IActivityFetcher
     {
         IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior);

@@ -181,7 +181,7 @@ void LoadDay(int day, Timeline[] timelines)
 static void PrintActivity(Activity activity) =>
     Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm:ss}\t{activity.EndTime:yyyy-MM-dd HH:mm:ss}\t{activity.Group?.DisplayName}\t{activity.DisplayName ?? activity.Description}");
 
-static int DayNumber(string day) => int.Parse(DateTime.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture).ToString("yyyyMMdd"), CultureInfo.InvariantCulture);
+static int DayNumber(string day) => DateOnly.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture).DayNumber;
 
 static nint ParseHandle(string text) => text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
     ? nint.Parse(text[2..], NumberStyles.HexNumber, CultureInfo.InvariantCulture)

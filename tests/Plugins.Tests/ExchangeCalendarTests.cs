@@ -63,7 +63,7 @@ public class ExchangeCalendarTests : IDisposable
     [Fact]
     public void Activities_OfTheDefaultCalendarsOverTheDays_TimesAsTheyAre()
     {
-        var activities = host.Loader.Registry.ActivityFetchers[SourceType].Enumerate(Timeline(), 20261202, 20261202, "", DefaultNodeBehavior.Expanded).ToArray();
+        var activities = host.Loader.Registry.ActivityFetchers[SourceType].Enumerate(Timeline(), new DateOnly(2026, 12, 2).DayNumber, new DateOnly(2026, 12, 2).DayNumber, "", DefaultNodeBehavior.Expanded).ToArray();
         var call = FromNewYork("2026-12-02T08:00:00");
         Assert.Equal(new[]
         {

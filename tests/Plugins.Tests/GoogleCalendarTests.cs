@@ -74,7 +74,7 @@ public class GoogleCalendarTests : IDisposable
     [Fact]
     public void Activities_OfTheChosenCalendarsDayByDay()
     {
-        var activities = host.Loader.Registry.ActivityFetchers[SourceType].Enumerate(Timeline("key1", "work", "home"), 20261201, 20261203, "", DefaultNodeBehavior.Expanded).ToArray();
+        var activities = host.Loader.Registry.ActivityFetchers[SourceType].Enumerate(Timeline("key1", "work", "home"), new DateOnly(2026, 11, 30).DayNumber, new DateOnly(2026, 12, 3).DayNumber, "", DefaultNodeBehavior.Expanded).ToArray();
         Assert.Equal(new[]
         {
             "01 22:00-02 00:00 Work Release True",
