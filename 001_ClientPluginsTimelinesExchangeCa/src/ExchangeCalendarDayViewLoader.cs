@@ -45,35 +45,43 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
         // onLoadComplete.
         ThreadHelper.QueueUserWorkItem(() =>
         {
-            var timelines = timelinesWithTimestamps.Keys.ToArray();
-            // Fetched once for all timelines and sorted by start time, so each timeline receives
-            // the meetings in the same order.
-            var calendarItems = _office365CalenderService.GetCalenderEntries(_credentials, fromLocalTime, toLocalTime).Result
-                .OrderBy(a => a.StartTime)
-                .ToArray();
-
-            var activitiesByTimeline = new Dictionary<Timeline, DayViewLoadResult>();
-            foreach (var timeline in timelines)
+            try
             {
-                // A fresh group and fresh activities are created per timeline, so no activity
-                // object is shared between timelines.
-                var group = _timelineEntityFactory.Create<Group>(timeline);
-                var activities = calendarItems.Select(calendarItem =>
-                {
-                    var activity = _timelineEntityFactory.Create<Activity>(timeline);
-                    activity.Group = group;
-                    // The meeting times are copied unchanged here, with no one-second shift.
-                    activity.StartTime = calendarItem.StartTime;
-                    activity.EndTime = calendarItem.EndTime;
-                    activity.Description = calendarItem.Subject;
-                    return activity;
-                }).ToArray();
+                var timelines = timelinesWithTimestamps.Keys.ToArray();
+                // Fetched once for all timelines and sorted by start time, so each timeline receives
+                // the meetings in the same order.
+                var calendarItems = _office365CalenderService.GetCalenderEntries(_credentials, fromLocalTime, toLocalTime).Result
+                    .OrderBy(a => a.StartTime)
+                    .ToArray();
 
-                // Each result carries no folders and null for its third argument.
-                activitiesByTimeline[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+                var activitiesByTimeline = new Dictionary<Timeline, DayViewLoadResult>();
+                foreach (var timeline in timelines)
+                {
+                    // A fresh group and fresh activities are created per timeline, so no activity
+                    // object is shared between timelines.
+                    var group = _timelineEntityFactory.Create<Group>(timeline);
+                    var activities = calendarItems.Select(calendarItem =>
+                    {
+                        var activity = _timelineEntityFactory.Create<Activity>(timeline);
+                        activity.Group = group;
+                        // The meeting times are copied unchanged here, with no one-second shift.
+                        activity.StartTime = calendarItem.StartTime;
+                        activity.EndTime = calendarItem.EndTime;
+                        activity.Description = calendarItem.Subject;
+                        return activity;
+                    }).ToArray();
+
+                    // Each result carries no folders and null for its third argument.
+                    activitiesByTimeline[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+                }
+                // A null exception marks a successful load.
+                onLoadComplete(activitiesByTimeline, null);
             }
-            // A null exception marks a successful load.
-            onLoadComplete(activitiesByTimeline, null);
+            catch (Exception e)
+            {
+                // A failed fetch is reported for every requested timeline, with a null result.
+                onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(a => a, a => (DayViewLoadResult)null), e);
+            }
         });
     }
 }

@@ -120,7 +120,7 @@ public class Office365Authentication
             // With no cached account FirstOrDefault yields null, which makes the silent call throw
             // and leads to the interactive fallback below.
             var auth = await clientApp.AcquireTokenSilent(AuthenticationConstants.GraphScopes, accounts.FirstOrDefault())
-                .ExecuteAsync();
+                .ExecuteAsync(cancellationToken);
 
             _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, SerializedTokenCacheFormat);
         }
@@ -132,6 +132,7 @@ public class Office365Authentication
         catch (Exception e)
         {
             ApplicationLog.WriteError(e);
+            throw;
         }
     }
 }

@@ -47,10 +47,10 @@ public class Office365Credentials
         try
         {
             // A missing or malformed stored time falls back to MinValue, which reads as already
-            // expired. Only FormatException is caught; any other parse failure propagates.
+            // expired.
             this.ValidUntilUtc = DateTimeOffset.Parse(timeline.ValidUntilUtc);
         }
-        catch (FormatException)            
+        catch (Exception e) when (e is FormatException or ArgumentNullException)
         {
             this.ValidUntilUtc = DateTimeOffset.MinValue;
         }

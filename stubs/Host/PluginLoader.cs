@@ -127,7 +127,7 @@ namespace Host
 
         /// <summary>
         /// Loads from..to for timelines of one source type through its day-view loader, in one call, as the day view
-        /// does: each timeline's result, or the error it was reported with (or that the loader's work ended in).
+        /// does: each timeline's result, or the error it was reported with.
         /// </summary>
         public Dictionary<Timeline, (DayViewLoadResult? Result, Exception? Error)> LoadDay(Timeline[] timelines, DateTime from, DateTime to)
         {
@@ -138,17 +138,8 @@ namespace Host
                     foreach (var (timeline, result) in loaded)
                         results[timeline] = (result, error);
             });
-            Exception? failure = null;
-            try
-            {
-                ThreadHelper.WaitForWorkItems();
-            }
-            catch (AggregateException e)
-            {
-                failure = e.InnerException;
-            }
-            foreach (var timeline in timelines.Where(t => !results.ContainsKey(t)))
-                results[timeline] = (null, failure);
+            // An exception that escapes the loader's work item is no result: it is thrown here.
+            ThreadHelper.WaitForWorkItems();
             return results;
         }
 

@@ -84,6 +84,11 @@ public class ExchangeCalendarTests : IDisposable
         var busy = Import(Timeline("busy"), new DateTime(2026, 12, 2));
         Assert.Equal(12, busy.Length);
         Assert.All(busy, a => Assert.Equal(ColorHelper.ToRgb("#AA0000"), a.Group.Color));
+
+        // a token the server refuses: the failed fetch is the timeline's error
+        timeline.AccessToken = "";
+        host.Loader.Services.GetRequiredService<Office365Credentials>().SetGlobalCredentialsFromTimelineOptions(timeline);
+        Assert.IsType<HttpRequestException>(host.Loader.LoadDay([timeline], new DateTime(2026, 12, 2), new DateTime(2026, 12, 3))[timeline].Error!.InnerException);
     }
 
     [Fact]

@@ -25,7 +25,7 @@ public class ExchangeCalendarService
 
         var endpointAddress = new EndpointAddress(new Uri(url));
 
-        var service = new ExchangeServicePortTypeClient(binding, endpointAddress);
+        using var service = new ExchangeServicePortTypeClient(binding, endpointAddress);
         service.ClientCredentials.UserName.UserName = username;
         service.ClientCredentials.UserName.Password = password;
 

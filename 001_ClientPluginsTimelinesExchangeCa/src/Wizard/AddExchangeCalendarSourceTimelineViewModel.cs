@@ -210,13 +210,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     _credentials.SetGlobalCredentialsFromTimelineOptions(timeLine);
                 }
                 initialized = true;
-                // Not awaited, because async void returns at the first await. The next line
-                // therefore runs while the sign-in is still in progress.
-                TestConnectionAsync();
-
-                // Stops a second test from being started during the automatic one. A failed test
-                // enables the command again.
+                // Stops a second test from being started during the automatic one. The test
+                // enables the command again when it ends.
                 TestConnectionCommand.CanExecute = false;
+
+                // Not awaited, because async void returns at the first await, while the sign-in
+                // is still in progress.
+                TestConnectionAsync();
             }
         }
 
@@ -248,13 +248,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 ApplicationLog.WriteError(e);
 
                 CalendarListVisible = false;
-                // Runs on the UI thread because of ConfigureAwait(false) above. It enables the
-                // test command again after a failure so the user can retry, including on the edit
-                // path where OnViewLoaded disabled it.
-                Application.Current.Dispatcher.Invoke(TestConnection);
             }
             finally
             {
+                // Runs on the UI thread because of ConfigureAwait(false) above. It enables the
+                // test command again so the user can test again, including on the edit path where
+                // OnViewLoaded disabled it.
+                Application.Current.Dispatcher.Invoke(TestConnection);
                 ShowCancelButton = false;
                 IsRefreshing = false;
                 // Cleared so OnCancel sees no test in progress.
@@ -384,10 +384,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             // Cancel only has an effect while a connection test is running. Otherwise the page
             // stays open.
-            if (cancellationTokenSource != null)
+            // Read once, as the test's finally may clear the field at the same time.
+            var tokenSource = cancellationTokenSource;
+            if (tokenSource != null)
             {
-                cancellationTokenSource.Cancel();
-                cancellationTokenSource.Dispose();
+                tokenSource.Cancel();
+                tokenSource.Dispose();
                 OnCloseRequested(MessageButtons.Cancel);
             }
         }
