@@ -50,9 +50,10 @@ public class GoogleCalendarImporter
                         }
 
                         var eventStartTime = a.StartTime;
-                        // An event starting exactly at the day start belongs to that day, one
-                        // starting at the day end to the next; only the start is checked, not the end.
-                        var isBetweenSelectedDates = (eventStartTime.DateTime.FromUnshiftedDateTime() >= from.AsStartDate(shift)) && 
+                        // An event that ends after the day start and starts before the day end
+                        // overlaps the day, so one running into it from the day before is kept too;
+                        // one starting at the day end belongs to the next day.
+                        var isBetweenSelectedDates = (a.EndTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(shift)) && 
                                                      (eventStartTime.DateTime.FromUnshiftedDateTime() < to.AsStartDate(shift));
                         return isBetweenSelectedDates;
                     })

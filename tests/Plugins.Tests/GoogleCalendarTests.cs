@@ -79,6 +79,7 @@ public class GoogleCalendarTests : IDisposable
         {
             "01 22:00-02 00:00 Work Release True",
             "02 00:00-02 01:00 Work Day start True",
+            "02 00:00-02 02:00 Work Release True",
             "02 00:00-03 00:00 Work Holiday True",
             "02 10:00-02 11:00 Work Review (Room 1) True",
             "03 18:00-03 19:00 Home Gym True",
@@ -99,10 +100,11 @@ public class GoogleCalendarTests : IDisposable
 
         Assert.Null(reports[bad].Result);
         Assert.Contains("missing", reports[bad].Error!.ToString());
-        // CalendarsToShow not set: the primary calendar.
+        // CalendarsToShow not set: the primary calendar; an event from the day before is clipped to the day.
         Assert.Equal(new[]
         {
             "02 00:00-02 01:00 Work Day start True",
+            "02 00:00-02 02:00 Work Release True",
             "02 00:00-03 00:00 Work Holiday True",
             "02 10:00-02 11:00 Work Review (Room 1) True",
         }, Lines(reports[good].Result!.Activities));

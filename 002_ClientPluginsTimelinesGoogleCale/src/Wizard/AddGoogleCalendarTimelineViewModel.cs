@@ -159,6 +159,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 try
                 {
+                    // An error of an earlier attempt no longer holds.
+                    this.Error = null;
                     this.IsRefreshing = true;
                     this.ShowCancelButton = true;
                     this.cancellationTokenSource = new CancellationTokenSource();
@@ -213,7 +215,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     ? Translation.Current["GoogleCalendar/Title"]
                     : this.State.EditedTimeline.DisplayName;
 
-                await this.LoadExistingCalendarSettings();
+                try
+                {
+                    await this.LoadExistingCalendarSettings();
+                }
+                catch (Exception e)
+                {
+                    this.Error = e;
+                }
             }
             
             // Re-authorization is only offered for new timelines; an edited timeline keeps its
@@ -294,9 +303,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // interval on an edited timeline.
             timeline.UpdateInterval = TimeSpan.FromMinutes(10);
 
-            // Assumes CalendarList was loaded; it is null until LoadExistingCalendarSettings has
-            // run.
-            var calendarList = this.CalendarList.Where(c => c.IsChecked).ToArray();
+            // CalendarList is null until LoadExistingCalendarSettings has loaded it, and then no
+            // calendar is ticked.
+            var calendarList = this.CalendarList?.Where(c => c.IsChecked).ToArray() ?? new GoogleCalendarListItem[0];
 
             // At least one calendar must be ticked; otherwise the page stays open with an error.
             if (calendarList.Any() == false)
