@@ -119,10 +119,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         bool isAllDayEvent = item.AllDayEvent;
 
                         // All-day events are kept only when their unshifted start is not after the
-                        // shifted start of the range; timed events must overlap the range (start
+                        // shifted start of the range and their end is after it, so the day before's
+                        // event ending at midnight is not; timed events must overlap the range (start
                         // before its end, end after its start) and have a positive length.
                         var isIncluded = isAllDayEvent
-                                             ? DateTimeHelper.FromUnshiftedDateTime(start) <= from.AsStartDate(dayStartShift)
+                                             ? DateTimeHelper.FromUnshiftedDateTime(start) <= from.AsStartDate(dayStartShift) && DateTimeHelper.FromUnshiftedDateTime(end) > from.AsStartDate(dayStartShift)
                                              : start < to && end > from && start < end;
 
                         if (isIncluded)
@@ -194,6 +195,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                         item = restrictedItems.GetNext();
                     }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(restrictedItems);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItems);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calendar);
                 }
