@@ -69,7 +69,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         group.SourceId = category.Name;
                         groups.Add(group);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(categories);
+                    Marshal.ReleaseComObject(categories);
                 }
                 catch (COMException)
                 {
@@ -192,15 +192,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         }
                         // Each item's COM reference is released before moving on, so only one item
                         // is held at a time.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                        Marshal.ReleaseComObject(item);
                         item = restrictedItems.GetNext();
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(restrictedItems);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItems);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(calendar);
+                    Marshal.ReleaseComObject(restrictedItems);
+                    Marshal.ReleaseComObject(calendarItems);
+                    Marshal.ReleaseComObject(calendar);
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookNameSpace);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                Marshal.ReleaseComObject(outlookNameSpace);
+                Marshal.ReleaseComObject(session);
 
                 return results.ToArray();
             }
@@ -210,7 +210,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 // objects held at that point are not released here.
                 if (outlookApplication != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApplication);
+                    Marshal.ReleaseComObject(outlookApplication);
                 }
             }
         }
@@ -238,13 +238,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 dynamic folders = nameSpace.Folders;
                 var calendarFolders = new List<OutlookCalendarFolder>();
                 AddSubfolderForCalendar(calendarFolders, "", folders);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(nameSpace);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(folders);
+                Marshal.ReleaseComObject(nameSpace);
+                Marshal.ReleaseComObject(folders);
                 return calendarFolders;
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApplication);
+                Marshal.ReleaseComObject(outlookApplication);
             }
         }
 
@@ -279,7 +279,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         AddSubfolderForCalendar(calendarFolders, string.IsNullOrEmpty(parentFolder) ? folderName.ToString() : parentFolder + "/" + (folderName == null ? null : folderName.ToString()), subfolders, level + 1);
                     }
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(subfolders);
+                    Marshal.ReleaseComObject(subfolders);
                 }
                 catch(Exception ex)
                 {
@@ -287,7 +287,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
+                    Marshal.ReleaseComObject(folder);
                     // Fetching the next sibling sits in finally so the loop advances even after an
                     // error on the current folder.
                     folder = folders.GetNext();

@@ -16,7 +16,7 @@ public class CustomTitlePlugin : IDisposable
 	private readonly IDisposable settingsSubscription;
 
 	public CustomTitlePlugin(
-        Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings appSettings,
+        GlobalAppSettings appSettings,
         JumpListRecentFileRetriever jumpListRecentFileRetriever,
         CustomTitleRetreiver customTitleRetreiver)
     {

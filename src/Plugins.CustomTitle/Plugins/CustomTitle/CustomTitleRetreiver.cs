@@ -9,7 +9,7 @@ using Finkit.ManicTime.Shared.Helpers;
 
 namespace Plugins.CustomTitle
 {
-    [DocumentRetreiver(DocumentCacheOption = default(DocumentCacheOption), CallOrder = 11)]
+    [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.None, CallOrder = 11)]
     public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
     {
         private class Rule

@@ -6,13 +6,10 @@ namespace Plugins.FileExplorer;
 /// <summary>
 /// Plugin entry point that adds the file manager document lookup to the tracker's services.
 /// </summary>
-public class FileExplorerPluginServiceConfigurator : global::ManicTime.IServiceConfigurator {
-    public void ConfigureServices(global::Microsoft.Extensions.DependencyInjection.IServiceCollection services) {
+public class FileExplorerPluginServiceConfigurator : IServiceConfigurator {
+    public void ConfigureServices(IServiceCollection services) {
         // Registered as a singleton, so one FileExplorerRetriever instance is shared by every
         // consumer of IDocumentRetreiver.
-        global::Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<global::ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.IDocumentRetreiver, FileExplorerRetriever>(services);
-    }
-
-    public FileExplorerPluginServiceConfigurator() {
+        services.AddSingleton<IDocumentRetreiver, FileExplorerRetriever>();
     }
 }
