@@ -23,20 +23,20 @@ public class ExchangeCalendarPlugin
 	{
 		// Multiple instances are allowed, so a user can add several calendar timelines, each with
 		// its own settings. The name is resolved lazily through the translator.
-		TimelineType timelineType = new TimelineType(pluginContext.Spec, "ManicTime/ExchangeCalendar", () => translator.GetTranslation(TranslationKey)).WithAllowMultipleInstances(true);
+		TimelineType timelineType = new TimelineType(pluginContext.Spec, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => translator.GetTranslation(TranslationKey)).WithAllowMultipleInstances(true);
 		timelineTypeRegistry.RegisterTimeline(timelineType);
 		// Every registration below is keyed by the same type string. A mismatch would leave the
 		// timeline without its factory, fetcher or loader.
-		timelineTypeRegistry.RegisterTimelineFactory("ManicTime/ExchangeCalendar", () => new ExchangeCalendarTimeline(timelineType, "ManicTime/ExchangeCalendar", "ManicTime/ExchangeCalendar", (Timeline t) => t.TimelineType.GetDefaultDisplayName()));
+		timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, (Timeline t) => t.TimelineType.GetDefaultDisplayName()));
 		// Each activity on this timeline is a SingleGroupActivity, which carries the one group
 		// assigned by the importer.
-		timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("ManicTime/ExchangeCalendar", () => new SingleGroupActivity());
-		sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", () => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.SourceTypeName"), 2).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("pack://application:,,,/ClientIcons;component/Images/sources/ExchangeCalendar_32.png")
+		timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity());
+		sourceTypeRegistry.RegisterSourceType(new SourceType(ExchangeCalendarLoaderPluginConstants.SourceTypeName, () => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.SourceTypeName"), 2).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("pack://application:,,,/ClientIcons;component/Images/sources/ExchangeCalendar_32.png")
 			.WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendarPlugin.Description")));
-		sourceTypeRegistry.RegisterAddTimelineViewModelFactory("ManicTime/ExchangeCalendar", createAddExchangeCalendarSourceTimelineViewModel);
+		sourceTypeRegistry.RegisterAddTimelineViewModelFactory(ExchangeCalendarLoaderPluginConstants.SourceTypeName, createAddExchangeCalendarSourceTimelineViewModel);
 		// The fetcher and the day view loader are registered under the source type key, which
 		// equals the timeline type key.
-		sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar", exchangeCalendarActivityFetcher);
-		sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", loader);
+		sourceTypeRegistry.RegisterActivityFetcher(ExchangeCalendarLoaderPluginConstants.SourceTypeName, exchangeCalendarActivityFetcher);
+		sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName, loader);
 	}
 }
