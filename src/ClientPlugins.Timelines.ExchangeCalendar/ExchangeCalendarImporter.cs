@@ -31,7 +31,7 @@ public static class ExchangeCalendarImporter
 		{
 			// The item enumeration is started before blocking on the time zone request, so both
 			// requests run at the same time. Both .Result calls block the calling thread.
-			ValueTask<CalendarWithItems[]> calendarsTask = office365CalenderService.GetSelectedCalendarsWithItems(from.AddDays(-1.0), to.AddDays(1.0), timeline).ToArrayAsync<CalendarWithItems>();
+			ValueTask<CalendarWithItems[]> calendarsTask = office365CalenderService.GetSelectedCalendarsWithItems(from.AddDays(-1.0), to.AddDays(1.0), timeline).ToArrayAsync();
 			Office365TimeZone timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
 			CalendarWithItems[] calendarsWithItems = calendarsTask.Result;
 			// A null or empty calendar selection means all calendars. Every item then goes into
@@ -52,14 +52,12 @@ public static class ExchangeCalendarImporter
 			// A new Group object is created for each calendar even in all-calendars mode. Those
 			// groups share the same SourceId and display key.
 			Group group = ((!allCalendars) ? GetCalendarGroup(getNewGroup(), calendarWithItems.Calendar.Name, calendarWithItems.Calendar.Color) : MakeAllCalendarGroup(getNewGroup()));
-			CalendarItem[] items = calendarWithItems.Items;
-			for (int j = 0; j < items.Length; j++)
+			foreach (CalendarItem calendarItem in calendarWithItems.Items)
 			{
-				CalendarItem calendarItem = items[j];
 				// An all-day item is kept only when its start exactly equals the shifted start of
 				// the requested day. All-day items on other days in the widened window are
 				// dropped.
-				if (calendarItem.IsAllDay && !(from.GetShiftedTime(dayStartShift) == calendarItem.Start.DateTime))
+				if (calendarItem.IsAllDay && from.GetShiftedTime(dayStartShift) != calendarItem.Start.DateTime)
 				{
 					continue;
 				}
@@ -80,9 +78,8 @@ public static class ExchangeCalendarImporter
 				bool hasCategories = calendarItem.Categories != null && calendarItem.Categories.Count > 0;
 				activity.DisplayName = subject + (hasLocation ? ("(" + calendarItem.Location.DisplayName + ")") : "") + (hasLocation && hasCategories ? ", " : "") + (hasCategories ? ("[" + string.Join(", ", calendarItem.Categories) + "]") : "");
 				activity.Group = group;
-				string detailsSubject = calendarItem.Subject;
-				activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, detailsSubject);
-				activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, detailsSubject);
+				activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, subject);
+				activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, subject);
 				if (calendarItem.IsAllDay)
 				{
 					// An all-day item covers the whole requested range and is marked inactive.
@@ -136,12 +133,11 @@ public static class ExchangeCalendarImporter
 		group.DisplayKey = group.DisplayName;
 		group.Color = ColorHelper.RgbValuesToColor(166, 1, 27);
 		List<Activity> list = new List<Activity>();
-		for (int i = 0; i < events.Length; i++)
+		foreach (CalendarItemType calendarItemType in events)
 		{
-			CalendarItemType calendarItemType = events[i];
 			// The legacy start is converted to local time before the exact match with the shifted
 			// day start.
-			if (calendarItemType.IsAllDayEvent && !(from.GetShiftedTime(dayStartShift) == calendarItemType.Start.ToLocalTime()))
+			if (calendarItemType.IsAllDayEvent && from.GetShiftedTime(dayStartShift) != calendarItemType.Start.ToLocalTime())
 			{
 				continue;
 			}
@@ -165,10 +161,9 @@ public static class ExchangeCalendarImporter
 				categoriesText = "[" + string.Join(", ", calendarItemType.Categories) + "]";
 			}
 			activity.DisplayName = $"{subject}{locationText}{categoriesText}";
-			string detailsSubject = calendarItemType.Subject;
 			activity.Group = group;
-			activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, detailsSubject);
-			activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, detailsSubject);
+			activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, subject);
+			activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, subject);
 			if (calendarItemType.IsAllDayEvent)
 			{
 				activity.StartTime = from;

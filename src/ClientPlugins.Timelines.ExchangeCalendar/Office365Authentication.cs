@@ -124,7 +124,7 @@ public class Office365Authentication
 
             _globalCredentials.SetGlobalCredentials(auth, _serializedTokenCache, SerializedTokenCacheFormat);
         }
-        catch (MsalUiRequiredException muiren)
+        catch (MsalUiRequiredException)
         {
             // Something went wrong with silent authentication, likely the user needs to re-interact with the UI Web View
             await AuthenticateAsync(cancellationToken).ConfigureAwait(false);
