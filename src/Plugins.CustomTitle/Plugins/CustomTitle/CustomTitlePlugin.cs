@@ -41,14 +41,14 @@ public class CustomTitlePlugin : IDisposable
                 // moved, and a default-only file at the new path is replaced by the old one. A
                 // customised file at the new path is never overwritten, so the old file then stays
                 // where it is.
-                if (File.ReadAllText(oldPath) == Resource.LocalizedString)
+                if (File.ReadAllText(oldPath) == Resource.EmptyRulesFile)
                     File.Delete(oldPath);
                 else if (!File.Exists(newPath))
                 {
                     EnsureDirectory(newPath);
                     File.Move(oldPath, newPath);
                 }
-                else if (File.ReadAllText(newPath) == Resource.LocalizedString)
+                else if (File.ReadAllText(newPath) == Resource.EmptyRulesFile)
                 {
                     File.Delete(newPath);
                     File.Move(oldPath, newPath);
@@ -64,7 +64,7 @@ public class CustomTitlePlugin : IDisposable
                 if (!File.Exists(path))
                 {
                     EnsureDirectory(path);
-                    File.WriteAllText(path, Resource.LocalizedString);
+                    File.WriteAllText(path, Resource.EmptyRulesFile);
                     ApplicationLog.WriteInfo(Setting.CreatedRulesFileMessage, path);
                 }
             }
