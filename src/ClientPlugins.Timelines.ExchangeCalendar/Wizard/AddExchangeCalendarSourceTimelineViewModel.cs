@@ -254,7 +254,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // Runs on the UI thread because of ConfigureAwait(false) above. It enables the
                 // test command again so the user can test again, including on the edit path where
                 // OnViewLoaded disabled it.
-                Application.Current.Dispatcher.Invoke(TestConnection);
+                Application.Current.Dispatcher.Invoke(EnableTestConnectionCommand);
                 ShowCancelButton = false;
                 IsRefreshing = false;
                 // Cleared so OnCancel sees no test in progress.
@@ -394,12 +394,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             }
         }
 
-        private bool TestConnection()
+        private bool EnableTestConnectionCommand()
         {
-            var dg = TestConnectionCommand;
-            var canExecute = true;
-            dg.CanExecute = true;
-            return canExecute;
+            TestConnectionCommand.CanExecute = true;
+            return true;
         }
 
         private bool ValidateAndSaveTimeline()

@@ -28,7 +28,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         /// for new timelines, becomes the TimelineKey, so the saved timeline can find the same
         /// stored credential later.
         /// </summary>
-        private readonly string Email = Guid.NewGuid().ToString();
+        private readonly string timelineKey = Guid.NewGuid().ToString();
 
         public DelegateCommand AuthorizeCommand { get; private set; }
 
@@ -185,7 +185,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     this.cancellationTokenSource = null;
                 }
                 // Runs even after a failed or cancelled authorization, so the calendar list is
-                // still attempted with the same Email key; its own failure is reported separately.
+                // still attempted with the same timeline key; its own failure is reported separately.
                 try
                 {
                     await this.LoadExistingCalendarSettings();
@@ -227,14 +227,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             
             // Re-authorization is only offered for new timelines; an edited timeline keeps its
             // existing key.
-            var canExecute = this.State.EditedTimeline == null;
-            this.AuthorizeCommand.CanExecute = canExecute;
+            this.AuthorizeCommand.CanExecute = this.State.EditedTimeline == null;
         }
 
         private async Task LoadExistingCalendarSettings()
         {
             // Existing timelines list calendars under their saved TimelineKey and pre-tick the
-            // calendars already shown; new ones use this page's Email key.
+            // calendars already shown; new ones use this page's timeline key.
             if (this.State.EditedTimeline is GoogleCalendarTimeline editedTimeline)
             {
                 this.CalendarList = await this.googleCalendarService.GetCalendarList(editedTimeline.TimelineKey);
@@ -251,7 +250,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             }
             else
             {
-                this.CalendarList = await this.googleCalendarService.GetCalendarList(this.Email);
+                this.CalendarList = await this.googleCalendarService.GetCalendarList(this.timelineKey);
             }
             this.CalendarListVisible = true;
         }
@@ -266,8 +265,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> GetCredentials(CancellationToken cancellationToken)
         {
-            var credential = await this.googleCalendarService.GetCredentialsAsync(this.Email, cancellationToken);
-            this.credential = credential;
+            this.credential = await this.googleCalendarService.GetCredentialsAsync(this.timelineKey, cancellationToken);
             return this.credential != null;
         }
 
@@ -288,7 +286,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(GoogleCalendarPlugin.SourceTypeName, GoogleCalendarPlugin.TimelineTypeName);
                 timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.SourceAddress = string.Empty;
-                timeline.TimelineKey = this.Email;
+                timeline.TimelineKey = this.timelineKey;
             }
             else
             {
