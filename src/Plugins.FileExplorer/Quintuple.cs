@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 /// <summary>
 /// Immutable holder of five values with member-wise value equality. Fields are set only in the
@@ -7,18 +8,18 @@ using System.Collections.Generic;
 /// set.
 /// </summary>
 internal sealed class Quintuple<T0, T1, T2, T3, T4> {
-    [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)] private readonly T0 first;
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)] private readonly T1 second;
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)] private readonly T2 third;
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)] private readonly T3 fourth;
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)] private readonly T4 fifth;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly T0 first;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly T1 second;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly T2 third;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly T3 fourth;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly T4 fifth;
     public T0 First => first;
     public T1 Second => second;
     public T2 Third => third;
     public T3 Fourth => fourth;
     public T4 Fifth => fifth;
 
-    [global::System.Diagnostics.DebuggerHidden]
+    [DebuggerHidden]
     public Quintuple(T0 first, T1 second, T2 third, T3 fourth, T4 fifth) {
         this.first=first;
         this.second=second;
@@ -27,47 +28,47 @@ internal sealed class Quintuple<T0, T1, T2, T3, T4> {
         this.fifth=fifth;
     }
 
-    [global::System.Diagnostics.DebuggerHidden]
-    public override global::System.Boolean Equals(object obj) {
+    [DebuggerHidden]
+    public override bool Equals(object obj) {
         // The "as" cast yields null for null or for any other type, including a Quintuple with
         // different type arguments, so those compare unequal.
-        global::Quintuple<T0, T1, T2, T3, T4> other = obj as global::Quintuple<T0, T1, T2, T3, T4>;
+        Quintuple<T0, T1, T2, T3, T4> other = obj as Quintuple<T0, T1, T2, T3, T4>;
         // Reference identity short-circuits before the five comparer calls.
-        if ((object)this == (object)other) {
+        if (ReferenceEquals(this, other)) {
             return ResourceArrays.GetInt32(1) != 0;
         }
         // Fields are compared in order with the default comparer of each type; two null fields
         // count as equal.
         if (other != null
-            && global::System.Collections.Generic.EqualityComparer<T0>.Default.Equals(this.first, other.first)
-            && global::System.Collections.Generic.EqualityComparer<T1>.Default.Equals(this.second, other.second)
-            && global::System.Collections.Generic.EqualityComparer<T2>.Default.Equals(this.third, other.third)
-            && global::System.Collections.Generic.EqualityComparer<T3>.Default.Equals(this.fourth, other.fourth)) {
-            return global::System.Collections.Generic.EqualityComparer<T4>.Default.Equals(this.fifth, other.fifth);
+            && EqualityComparer<T0>.Default.Equals(this.first, other.first)
+            && EqualityComparer<T1>.Default.Equals(this.second, other.second)
+            && EqualityComparer<T2>.Default.Equals(this.third, other.third)
+            && EqualityComparer<T3>.Default.Equals(this.fourth, other.fourth)) {
+            return EqualityComparer<T4>.Default.Equals(this.fifth, other.fifth);
         }
         return ResourceArrays.GetInt32(0) != 0;
     }
 
-    [global::System.Diagnostics.DebuggerHidden]
-    public override global::System.Int32 GetHashCode() {
+    [DebuggerHidden]
+    public override int GetHashCode() {
         // Each field's hash is folded in by multiply-then-add, so the same values in a different
         // order usually give a different hash. Arithmetic wraps on overflow unless the project
         // enables checked arithmetic.
-        return (((((ResourceArrays.GetInt32(2) * ResourceArrays.GetInt32(3) + global::System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(this.first)) * ResourceArrays.GetInt32(3) + global::System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(this.second)) * ResourceArrays.GetInt32(3) + global::System.Collections.Generic.EqualityComparer<T2>.Default.GetHashCode(this.third)) * ResourceArrays.GetInt32(3) + global::System.Collections.Generic.EqualityComparer<T3>.Default.GetHashCode(this.fourth)) * ResourceArrays.GetInt32(3) + global::System.Collections.Generic.EqualityComparer<T4>.Default.GetHashCode(this.fifth));
+        return (((((ResourceArrays.GetInt32(2) * ResourceArrays.GetInt32(3) + EqualityComparer<T0>.Default.GetHashCode(this.first)) * ResourceArrays.GetInt32(3) + EqualityComparer<T1>.Default.GetHashCode(this.second)) * ResourceArrays.GetInt32(3) + EqualityComparer<T2>.Default.GetHashCode(this.third)) * ResourceArrays.GetInt32(3) + EqualityComparer<T3>.Default.GetHashCode(this.fourth)) * ResourceArrays.GetInt32(3) + EqualityComparer<T4>.Default.GetHashCode(this.fifth));
     }
 
-    [global::System.Diagnostics.DebuggerHidden]
-    public override global::System.String ToString() {
+    [DebuggerHidden]
+    public override string ToString() {
         // Null fields go in as null, which String.Format renders as empty text, so a null field
         // never throws here.
         object[] args = new object[ResourceArrays.GetInt32(4)];
-        args[ResourceArrays.GetInt32(0)] = ((object)this.first != null) ? this.first.ToString() : null;
-        args[ResourceArrays.GetInt32(1)] = ((object)this.second != null) ? this.second.ToString() : null;
-        args[ResourceArrays.GetInt32(5)] = ((object)this.third != null) ? this.third.ToString() : null;
-        args[ResourceArrays.GetInt32(6)] = ((object)this.fourth != null) ? this.fourth.ToString() : null;
-        args[ResourceArrays.GetInt32(7)] = ((object)this.fifth != null) ? this.fifth.ToString() : null;
+        args[ResourceArrays.GetInt32(0)] = (this.first != null) ? this.first.ToString() : null;
+        args[ResourceArrays.GetInt32(1)] = (this.second != null) ? this.second.ToString() : null;
+        args[ResourceArrays.GetInt32(5)] = (this.third != null) ? this.third.ToString() : null;
+        args[ResourceArrays.GetInt32(6)] = (this.fourth != null) ? this.fourth.ToString() : null;
+        args[ResourceArrays.GetInt32(7)] = (this.fifth != null) ? this.fifth.ToString() : null;
         // A null format provider means the current culture applies to any culture-sensitive
         // formatting in the pattern.
-        return global::System.String.Format((global::System.IFormatProvider)null, ResourceStrings.LookupString(10822), args);
+        return string.Format(null, ResourceStrings.LookupString(10822), args);
     }
 }
