@@ -29,7 +29,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
 		public IEnumerable<Finkit.ManicTime.Plugins.Activities.Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior)
 		{
-			var dayStartShift = this.globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
+			var dayStartShift = this.globalAppSettings.GetSnapshot().GetDayStartShift();
 			// Walks days backwards, inclusive at both ends, so a caller can stop early once it has
 			// the newest entries; nothing is yielded when endDate is before startDate.
 			for (var day = endDate; day >= startDate; day--)

@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 							var outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
 
 							var events = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => this.timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => this.timelineEntityFactory.Create<Activity>(outlookCalendarTimeline),
-								fromLocalTime, toLocalTime, (TimeSpan)this.globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
+								fromLocalTime, toLocalTime, (TimeSpan)this.globalAppSettings.GetSnapshot().GetDayStartShift());
 
 							// No folders are returned, only the appointments.
 							onLoadComplete(new[] { timeline }.ToDictionary(a => a, a => new DayViewLoadResult(events, new Folder[] { }, null)), null);

@@ -63,7 +63,7 @@ namespace Plugins.CustomTitle
                 // one for the same process. Union drops only repeated Rule references, and each
                 // file read makes new objects, so identical lines from both files are both kept. A
                 // failed or missing file adds no rules instead of leaving the array null.
-                return rules ??= Enumerable.ToArray(GetRulesFromFile(RulesFileLocalPath).Union(GetRulesFromFile(RulesFileCommonPath)));
+                return rules ??= GetRulesFromFile(RulesFileLocalPath).Union(GetRulesFromFile(RulesFileCommonPath)).ToArray();
             }
         }
 
